@@ -331,10 +331,10 @@ namespace MasterData.Interface.Inbound
                 case "IFI_PurchasingPrice":
                     {
                         PurchasingPriceAppService appService = new PurchasingPriceAppService();
-                        appService.InsPurchasingPrice(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsPurchasingPrice(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion PurchasingPrice
@@ -344,26 +344,26 @@ namespace MasterData.Interface.Inbound
                 case "IFI_AssortmentOnline":
                     {
                         AssortOnlineAppService appService = new AssortOnlineAppService();
-                        appService.InsertAssortmentOnline(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsertAssortmentOnline(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Assortment
 
 
                 #region StockBalance
-                // Balance passes isStockBalance 0 and change passes 1, so the flag value is the
-                // reverse of its name; keep these two as they are.
+                // Balance passes status 0 and change passes 1: the status picks the procedure
+                // that InStockChangeSave runs; keep these two as they are.
                 case "IFI_StockBalance":
                     {
                         StockAppService StockAppService = new StockAppService();
-                        StockAppService.InStockChangeSave(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure,
-                            isStockBalance: 0
+                        StockAppService.InStockChangeSave(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure,
+                            status: 0
                             );
                         break;
                     }
@@ -373,11 +373,11 @@ namespace MasterData.Interface.Inbound
                 case "IFI_StockChange":
                     {
                         StockAppService StockAppService = new StockAppService();
-                        StockAppService.InStockChangeSave(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure,
-                            isStockBalance: 1);
+                        StockAppService.InStockChangeSave(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure,
+                            status: 1);
                         break;
                     }
                 #endregion StockChange
@@ -386,10 +386,10 @@ namespace MasterData.Interface.Inbound
                 case "IFI_Item":
                     {
                         ItemAppService ItemAppService = new ItemAppService();
-                        ItemAppService.InsertItem(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        ItemAppService.InsertItem(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Item
@@ -397,10 +397,10 @@ namespace MasterData.Interface.Inbound
                 case "IFI_UnitOfMeasure":
                     {
                         ItemUOMAppService ItemUomAppService = new ItemUOMAppService();
-                        ItemUomAppService.InsertItemUOM(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        ItemUomAppService.InsertItemUOM(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion ItemUom
@@ -409,20 +409,20 @@ namespace MasterData.Interface.Inbound
                 case "IFI_Store":
                     {
                         StoreAppService StoreAppService = new StoreAppService();
-                        StoreAppService.InStoreSave(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        StoreAppService.InStoreSave(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
 
                     }
                 case "IFI_SiteMaster":
                     {
                         StoreAppService StoreAppService = new StoreAppService();
-                        StoreAppService.InSiteMasterSave(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        StoreAppService.InSiteMasterSave(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Store
@@ -431,10 +431,10 @@ namespace MasterData.Interface.Inbound
                 case "IFI_Vendor":
                     {
                         VendorAppService VendorAppService = new VendorAppService();
-                        VendorAppService.InVendorSave(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        VendorAppService.InVendorSave(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Vendor
@@ -443,10 +443,10 @@ namespace MasterData.Interface.Inbound
                 case "IFI_Barcode":
                     {
                         BarcodeAppService appService = new BarcodeAppService();
-                        appService.InsertBarcode(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsertBarcode(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Barcode
@@ -455,19 +455,19 @@ namespace MasterData.Interface.Inbound
                 case "IFI_SalesPrice":
                     {
                         SalesPriceAppService appService = new SalesPriceAppService();
-                        appService.InsertSalesPrice(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsertSalesPrice(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 case "IFI_SalesPriceOnline":
                     {
                         SalesPriceAppService appService = new SalesPriceAppService();
-                        appService.InsSalesPriceOnline(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsSalesPriceOnline(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
 
@@ -476,19 +476,19 @@ namespace MasterData.Interface.Inbound
                 case "FRE_AssortmentSite":
                     {	
                         AssortmentAppService appService = new AssortmentAppService();
-                        appService.AsstSiteService(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.AsstSiteService(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 case "FRE_AssortmentArticle":
                     {
                         AssortmentAppService appService = new AssortmentAppService();
-                        appService.AsstArticleService(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.AsstArticleService(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Assortment
@@ -497,10 +497,10 @@ namespace MasterData.Interface.Inbound
                 case "FRE_Forecast":
                     {
                         ForecastAppService appService = new ForecastAppService();
-                        appService.ForecastService(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.ForecastService(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
 
                     }
@@ -510,10 +510,10 @@ namespace MasterData.Interface.Inbound
                 case "FRE_Repleinishment":
                     {
                         RepleinishmentAppService appService = new RepleinishmentAppService();
-                        appService.RepleinishmentService(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.RepleinishmentService(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion Repleinishment
@@ -522,10 +522,10 @@ namespace MasterData.Interface.Inbound
                 case "FRE_CorrectedSale":
                     {
                         CorrectedSaleAppService appService = new CorrectedSaleAppService();
-                        appService.CorrectedSaleService(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.CorrectedSaleService(path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion CorrectedSale
@@ -534,20 +534,20 @@ namespace MasterData.Interface.Inbound
                 case "DCMStar_SUMD12":
                     {
                         Sumd12AppService appService = new Sumd12AppService();
-                        appService.InsertSUMD12(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsertSUMD12(local_path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
 
                 case "DCMStar_SUMD11":
                     {
                         Sumd11AppService appService = new Sumd11AppService();
-                        appService.InsertSUMD11(Path_local_process: CommonConstants.Path_local_process,
-                            Path_local_archived: CommonConstants.Path_local_archived,
-                            Number_of_processed: CommonConstants.Number_of_processed,
-                            Procedure: CommonConstants.Procedure);
+                        appService.InsertSUMD11(local_path: CommonConstants.Path_local_process,
+                            archived: CommonConstants.Path_local_archived,
+                            number_of_process: CommonConstants.Number_of_processed,
+                            procedures: CommonConstants.Procedure);
                         break;
                     }
                 #endregion DCMStar

@@ -1,6 +1,4 @@
 using Dapper;
-using Dapper.Contrib.Extensions;
-using MasterData.Data.Dapper;
 using MasterData.Data.EF;
 using MasterData.Data.Entities.Dtos.DCMStar;
 using MasterData.Data.Entities.Inventory;

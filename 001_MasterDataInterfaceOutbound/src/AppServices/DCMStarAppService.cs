@@ -1,5 +1,4 @@
 using Dapper;
-using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
 using MasterData.Data.Entities.Staging.DCMStar;
 using MasterData.Data.EF;

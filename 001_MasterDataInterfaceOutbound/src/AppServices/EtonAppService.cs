@@ -1,10 +1,8 @@
 using Dapper;
 using MasterData.Data.EF;
 using MasterData.Data.EF.CUD;
-using MasterData.Data.EF.Queries;
 using MasterData.Data.Entities.Dtos.DCMStar;
 using MasterData.Data.Entities.Staging.DCMStar;
-using MasterData.Interface.Outbound.Models.DCMStar;
 using MasterData.Interface.Outbound.Models.ETON;
 using MasterData.Utilities.Helpers;
 using Microsoft.Data.SqlClient;

@@ -313,7 +313,7 @@ namespace MasterData.Interface.Inbound.AppService
                         Region = siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster.Region ?? "",
                         ContactName = siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster.ContactName ?? "",
                         Address = siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster.Address ?? "",
-                        SalesData = JsonConvert.SerializeObject(siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster.SalesData) ?? "",
+                        SalesData = JsonConvert.SerializeObject(siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster.ListSalesData) ?? "",
 
                         UpdateFlg = "N",
                         SAPIDocNo = "",

@@ -2,7 +2,6 @@ using MasterData.Data.EF;
 using MasterData.Data.EF.CUD;
 using MasterData.Data.Entities.Staging;
 using MasterData.Interface.Inbound.Models;
-using MasterData.Interface.Inbound.Models.InputModels;
 using MasterData.Interface.Inbound.Models.RespXml;
 using MasterData.Utilities.Constants;
 using MasterData.Utilities.Helpers;
