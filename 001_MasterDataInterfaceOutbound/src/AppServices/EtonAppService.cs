@@ -474,7 +474,7 @@ namespace MasterData.Interface.Outbound.AppServices
                      var xd = Newtonsoft.Json.JsonConvert.DeserializeXmlNode(json, _config["XmlConfig:name"].ToString());
                     // The name has the form file_name + yyyyMMdd + "_" + hhmmss + "0.xml", for
                     // example "..._20240105_0315220.xml".
-                    xd.Save(path_file_name + "_" + DateTime.Now.ToString("hhmmss") + YYMMDDHHMMSS.ToString() + ".xml");
+                    xd.Save(path_file_name + "_" + DateTime.Now.ToString("hhmmssfff") + YYMMDDHHMMSS.ToString() + ".xml");
                   
 
                     // Any os value other than WIN, compared case-insensitively, uses the Linux
