@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -97,6 +98,38 @@ namespace MasterData.Tests
                 AppSetting = new { batch_job = batchJob }
             };
             return Run("003_MasterDataInterfaceInbound", "MasterData.Interface.Inbound", workDir, settings);
+        }
+
+        /// <summary>
+        /// Runs the outbound program for batchJob, with the DCMStar servers given as ports and its
+        /// folders relative to workDir: crownx/, out/ and out/archive/, and upload/ on the SFTP server.
+        /// </summary>
+        public static string RunOutbound(string workDir, string batchJob, string storedProcedure = "", int maxRows = 500, int numberOfProcessed = 50,
+            int[] dcmStarPorts = null, params string[] args)
+        {
+            var settings = new
+            {
+                ConnectionStrings = new
+                {
+                    StagingConnectString = Connection("Staging"),
+                    InventoryConnectString = Connection("Inventory"),
+                    DCMStarConnectString = ";Database=DCMStar;User Id=sa;Password=MasterData1;Encrypt=False"
+                },
+                AppSetting = new { batch_job = batchJob, stored_procedure = storedProcedure, SET = "N", number_of_processed = numberOfProcessed.ToString() },
+                CROWNX = new { app_code = "CROWNX", @event = "STOCK", path_local_process = "crownx/" },
+                DCMStar = new { server = string.Join(";", (dcmStarPorts ?? DcmStarPorts).Select(p => "127.0.0.1," + p)) },
+                SftpConfig = new
+                {
+                    host = "127.0.0.1", port = SftpPort.ToString(), username = SftpUser, password = SftpPass, os = "LINUX",
+                    path_local_process = "out/", path_local_archive = "out/archive/", path_sftp_process = "upload/", file_extension = "*.xml"
+                },
+                XmlConfig = new
+                {
+                    file_name = "StockChange_", max_rows = maxRows.ToString(), name = "MT_ZENRIDEX_Stock_Change_In",
+                    @namespace = "urn:masterdata:stockchange", table_name = "StockChange", prefix = "ns0"
+                }
+            };
+            return Run("001_MasterDataInterfaceOutbound", "MasterData.Interface.Outbound", workDir, settings, args);
         }
 
         /// <summary>Adds an enabled Jobs row; its local folders are in, archive/ under dir.</summary>
