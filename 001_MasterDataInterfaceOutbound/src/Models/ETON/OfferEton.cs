@@ -16,8 +16,14 @@ namespace MasterData.Interface.Outbound.Models.ETON
     /// <summary>
     /// One Offer element of an offer file: the header, its buy lines and its stores.
     /// </summary>
-    public class OfferEton : OfferHeader
+    public class OfferEton
     {
+        public string OfferNo { get; set; }
+        public string OfferName { get; set; }
+        public string OfferType { get; set; }
+        public DateTime FromDate { get; set; }
+        public DateTime ToDate { get; set; }
+        public decimal LimitQty { get; set; }
         public OfferBuy OfferBuy { get; set; }
         public string OfferStore { get; set; }
     }
