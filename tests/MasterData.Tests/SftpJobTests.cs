@@ -51,6 +51,22 @@ namespace MasterData.Tests
         }
 
         [Fact]
+        public void A_MOVE_after_a_DOWNLOAD_in_the_same_run_moves_the_names_the_download_fetched()
+        {
+            Support.Clear("Jobs");
+            sftp.WriteAllText(remote + "/d.xml", "d");
+            var dir = Support.TempDir();
+            Support.Write(dir + "archive/local.csv", "not downloaded");
+            Support.AddJob("FETCH", "DOWNLOAD", dir, isMoveFile: true, sftpPath: remote, sortOrder: 1);
+            Support.AddJob("FETCH", "MOVE", dir + "archive/", extension: "*.csv", sortOrder: 2);
+
+            Support.RunInbound(dir, "FETCH");
+
+            Assert.Equal(new[] { "d.xml" }, Local(dir + "archive/archive"));
+            Assert.Equal(new[] { "local.csv" }, Local(dir + "archive"));
+        }
+
+        [Fact]
         public void INB_with_an_SFTP_host_imports_the_files_it_downloaded()
         {
             Support.Clear("Jobs", "InBarcode", "LogFileHistory", "LogInterface");
