@@ -12,7 +12,7 @@ sealed class ResultSet { public List<Col> Cols = new(); public List<object[]> Ro
 sealed class Ctx
 {
     public Dictionary<string, Var> Vars = new(StringComparer.OrdinalIgnoreCase);
-    public bool InProc, Returned;
+    public bool InProc;
     public TokenWriter W;
 }
 
@@ -57,7 +57,7 @@ sealed class Session : IDisposable
     {
         try
         {
-            foreach (var n in TSql.Parse(TSql.Normalize(TSql.Tokenize(sql)), sql)) { Exec(n, c); if (c.Returned) break; }
+            foreach (var n in TSql.Parse(TSql.Normalize(TSql.Tokenize(sql)), sql)) Exec(n, c);
             return null;
         }
         catch (Exception e)
@@ -72,7 +72,7 @@ sealed class Session : IDisposable
     {
         switch (n)
         {
-            case Block b: foreach (var x in b.Items) { Exec(x, c); if (c.Returned) return; } break;
+            case Block b: foreach (var x in b.Items) Exec(x, c); break;
             case IfNode f: if (EvalBool(f.Cond, c)) Exec(f.Then, c); else if (f.Else != null) Exec(f.Else, c); break;
             case Simple s: ExecSimple(s.T, s.Src, c); break;
         }
@@ -101,35 +101,14 @@ sealed class Session : IDisposable
                 else if (At(1)?.Is("NOCOUNT") ?? false) NoCount = At(2)?.Is("ON") ?? false;
                 return;
             case "DECLARE": Declare(t, c); return;
-            case "USE":
-                {
-                    if (TranId != 0) throw new SqlErr(574, "USE is not allowed in a transaction.");
-                    string old = Db; Open(At(1).T);
-                    c.W.EnvChange(1, Db, old); return;
-                }
             case "EXEC": case "EXECUTE": CallFromText(t, c); return;
             case "CREATE": case "ALTER":
                 if (t.Take(4).Any(x => x.IsAny("PROC", "PROCEDURE"))) { StoreProc(t, src); Done(c, 0, 0, false); return; }
-                break;
-            case "DROP":
-                if (At(1)?.IsAny("PROC", "PROCEDURE") ?? false)
-                {
-                    var name = t[^1].T;
-                    long n = QueryRaw("DELETE FROM __procs WHERE name = @n", Vars(("@n", name))).Changes;
-                    if (n == 0 && !(At(2)?.Is("IF") ?? false)) throw new SqlErr(3701, $"Cannot drop the procedure '{name}', because it does not exist.");
-                    Done(c, 0, 0, false); return;
-                }
                 break;
             case "BEGIN": BeginTran(c.W); return;
             case "COMMIT": Commit(c.W); return;
             case "ROLLBACK": Rollback(c.W, At(2)?.IsName == true ? At(2).T : null); return;
             case "SAVE": Save(At(2)?.T ?? "sp"); return;
-            case "PRINT": return;
-            case "RETURN": c.Returned = true; return;
-            case "THROW": { var a = TSql.SplitCommas(t.GetRange(1, t.Count - 1)); throw new SqlErr(Convert.ToInt32(Eval(a[0], c)), Types.Text(Eval(a[1], c))); }
-            case "RAISERROR": { var a = TSql.SplitCommas(t.GetRange(2, TSql.Match(t, 1) - 2)); throw new SqlErr(50000, Types.Text(Eval(a[0], c))); }
-            case "WHILE": throw new SqlErr(156, "WHILE is not supported by the stand-in.");
-            case "MERGE": Merge(t, c); return;
             case "SELECT":
                 if (At(1)?.K == K.Var && (At(2)?.IsOp("=") ?? false)) { SelectAssign(t, c); return; }
                 if (TSql.FindTop(t, 1, "INTO") is int into && into > 0) { SelectInto(t, into, c); return; }
@@ -188,7 +167,7 @@ sealed class Session : IDisposable
 
     object Eval(List<Tok> e, Ctx c)
     {
-        if (e.Count == 1 && e[0].K == K.Var && !e[0].T.StartsWith("@@"))
+        if (e.Count == 1 && e[0].K == K.Var)
             return c.Vars.TryGetValue(e[0].T, out var v) ? v.V : throw new SqlErr(137, $"Must declare the scalar variable \"{e[0].T}\".");
         var r = QueryRaw("SELECT " + TSql.Translate(e, StrVar(c)), c.Vars);
         return r.Rows.Count > 0 ? r.Rows[0][0] : null;
@@ -236,53 +215,6 @@ sealed class Session : IDisposable
             QueryRaw(ins, d);
         }
         Done(c, 0xC1, r.Rows.Count, true);
-    }
-
-    // EF Core's multi-row insert: MERGE t USING (VALUES (...),(...)) AS i (cols) ON 1=0 WHEN NOT MATCHED THEN INSERT (cols) VALUES (...) OUTPUT ...
-    // runs as one INSERT ... RETURNING per source row, in row order.
-    void Merge(List<Tok> t, Ctx c)
-    {
-        int u = TSql.FindTop(t, 1, "USING"), ins = TSql.FindTop(t, 1, "INSERT"), o = TSql.FindTop(t, 1, "OUTPUT");
-        if (u < 0 || ins < 0 || t[u + 1].K != K.LP || !t[u + 2].Is("VALUES") || TSql.FindTop(t, 1, "MATCHED") is int m && m > 0 && !t[m - 1].Is("NOT"))
-            throw new SqlErr(156, "Only the MERGE ... USING (VALUES ...) ... WHEN NOT MATCHED THEN INSERT form is supported by the stand-in.");
-        var target = t[t[1].Is("INTO") ? 2 : 1];
-        int ue = TSql.Match(t, u + 1);
-        var rows = TSql.SplitCommas(t.GetRange(u + 3, ue - u - 3)).Select(g => TSql.SplitCommas(g.GetRange(1, g.Count - 2))).ToList();
-        int a = ue + 1; if (t[a].Is("AS")) a++;
-        string alias = t[a].T; int cl = a + 1, ce = TSql.Match(t, cl);
-        var srcCols = t.GetRange(cl + 1, ce - cl - 1).Where(x => x.IsName).Select(x => x.T).ToList();
-        int ic = ins + 1, ice = TSql.Match(t, ic), iv = ice + 2, ive = TSql.Match(t, iv);
-        var insCols = t.GetRange(ic, ice - ic + 1);
-        var vals = t.GetRange(iv, ive - iv + 1);
-        var output = o > 0 ? TSql.StripInserted(t.GetRange(o + 1, t.Count - o - 1)) : new List<Tok>();
-        ResultSet all = null;
-        Raw("SAVEPOINT tsql_merge");
-        try
-        {
-            foreach (var row in rows)
-            {
-                List<Tok> Sub(List<Tok> l)
-                {
-                    var r = new List<Tok>();
-                    for (int i = 0; i < l.Count; i++)
-                    {
-                        int k = i + 2 < l.Count && l[i].IsName && l[i].T.Equals(alias, StringComparison.OrdinalIgnoreCase) && l[i + 1].K == K.Dot ? srcCols.FindIndex(x => x.Equals(l[i + 2].T, StringComparison.OrdinalIgnoreCase)) : -1;
-                        if (k < 0) { r.Add(l[i]); continue; }
-                        r.Add(new Tok(K.LP, "(")); r.AddRange(row[k]); r.Add(new Tok(K.RP, ")")); i += 2;
-                    }
-                    return r;
-                }
-                var q = new List<Tok> { new(K.Word, "INSERT"), new(K.Word, "INTO"), target };
-                q.AddRange(insCols); q.Add(new Tok(K.Word, "VALUES")); q.AddRange(Sub(vals));
-                if (output.Count > 0) { q.Add(new Tok(K.Word, "RETURNING")); q.AddRange(Sub(output)); }
-                var r = Query(TSql.Translate(q, StrVar(c)), c.Vars, q);
-                if (all == null) all = r; else { all.Rows.AddRange(r.Rows); all.Changes += r.Changes; }
-            }
-        }
-        catch { Raw("ROLLBACK TO tsql_merge"); Raw("RELEASE tsql_merge"); throw; }
-        Raw("RELEASE tsql_merge");
-        if (all != null && all.Cols.Count > 0) WriteResult(all, c, 0xC3, all.Changes);
-        else Done(c, 0xC3, all?.Changes ?? 0, true);
     }
 
     // ---------- procedures ----------
@@ -358,7 +290,7 @@ sealed class Session : IDisposable
             if (a.Name != null && !inner.Vars.ContainsKey(a.Name)) throw new SqlErr(8145, $"{a.Name} is not a parameter for procedure {name}.");
         // temp tables a procedure creates end with it, as on SQL Server
         var temps = TempTables();
-        try { foreach (var n in body) { Exec(n, inner); if (inner.Returned) break; } }
+        try { foreach (var n in body) Exec(n, inner); }
         finally { foreach (var tt in TempTables().Except(temps)) Raw("DROP TABLE IF EXISTS temp." + new Tok(K.Ident, tt)); }
     }
 
@@ -530,47 +462,9 @@ static class Functions
     {
         c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
         c.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFF", Inv));
-        c.CreateFunction("sysdatetime", () => Types.DateTimeText(DateTime.Now));
-        c.CreateFunction("getutcdate", () => DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.FFF", Inv));
         c.CreateFunction("tsql_right", (object s, object n) => Null(s) || Null(n) ? null : Types.Text(s) is var x && System.Convert.ToInt32(n) is var k ? x[Math.Max(0, x.Length - Math.Max(0, k))..] : null);
-        c.CreateFunction("tsql_left", (object s, object n) => Null(s) || Null(n) ? null : Types.Text(s) is var x && System.Convert.ToInt32(n) is var k ? x[..Math.Min(x.Length, Math.Max(0, k))] : null);
-        c.CreateFunction("tsql_len", (object s) => Null(s) ? null : (object)(long)Types.Text(s).TrimEnd(' ').Length);
-        c.CreateFunction("tsql_charindex", (object f, object s) => Null(f) || Null(s) ? null : (object)(long)(Types.Text(s).IndexOf(Types.Text(f), StringComparison.OrdinalIgnoreCase) + 1));
-        c.CreateFunction("tsql_charindex", (object f, object s, object st) => Null(f) || Null(s) ? null : (object)(long)(Types.Text(s).IndexOf(Types.Text(f), Math.Max(0, System.Convert.ToInt32(st) - 1), StringComparison.OrdinalIgnoreCase) + 1));
         c.CreateFunction("tsql_bit", (object x) => Null(x) ? null : (object)(x switch { long l => l != 0 ? 1L : 0L, double d => d != 0 ? 1L : 0L, _ => Types.ToClr(x, new SqlT(TT.Bit)) is true ? 1L : 0L }));
         c.CreateFunction("tsql_date", (object x) => Null(x) ? null : Types.Date(D(x)));
         c.CreateFunction("tsql_datetime", (object x) => Null(x) ? null : Types.DateTimeText(D(x)));
-        c.CreateFunction("tsql_style", (object x, object style) =>
-        {
-            if (Null(x) || !DateTime.TryParse(Types.Text(x), Inv, DateTimeStyles.None, out var d)) return Null(x) ? null : Types.Text(x);
-            string f = System.Convert.ToInt32(style) switch { 112 => "yyyyMMdd", 111 => "yyyy/MM/dd", 101 => "MM/dd/yyyy", 103 => "dd/MM/yyyy", 104 => "dd.MM.yyyy", 105 => "dd-MM-yyyy", 108 => "HH:mm:ss", 23 => "yyyy-MM-dd", 126 => "yyyy-MM-ddTHH:mm:ss.fff", _ => "yyyy-MM-dd HH:mm:ss.fff" };
-            return d.ToString(f, Inv);
-        });
-        c.CreateFunction("year", (object x) => Null(x) ? null : (object)(long)D(x).Year);
-        c.CreateFunction("month", (object x) => Null(x) ? null : (object)(long)D(x).Month);
-        c.CreateFunction("day", (object x) => Null(x) ? null : (object)(long)D(x).Day);
-        c.CreateFunction("dateadd", (string part, object n, object x) =>
-        {
-            if (Null(n) || Null(x)) return null;
-            var d = D(x); int k = System.Convert.ToInt32(n);
-            d = part.ToLowerInvariant() switch
-            {
-                "year" or "yy" or "yyyy" => d.AddYears(k), "month" or "mm" or "m" => d.AddMonths(k), "day" or "dd" or "d" => d.AddDays(k),
-                "week" or "wk" or "ww" => d.AddDays(7 * k), "hour" or "hh" => d.AddHours(k), "minute" or "mi" or "n" => d.AddMinutes(k),
-                "second" or "ss" or "s" => d.AddSeconds(k), _ => throw new ArgumentException("dateadd: unsupported part " + part),
-            };
-            return Types.DateTimeText(d);
-        });
-        c.CreateFunction("datediff", (string part, object a, object b) =>
-        {
-            if (Null(a) || Null(b)) return null;
-            DateTime x = D(a), y = D(b);
-            return (object)(long)(part.ToLowerInvariant() switch
-            {
-                "year" or "yy" or "yyyy" => y.Year - x.Year, "month" or "mm" or "m" => (y.Year - x.Year) * 12 + y.Month - x.Month,
-                "day" or "dd" or "d" => (y.Date - x.Date).Days, "hour" or "hh" => (long)(y - x).TotalHours, "minute" or "mi" or "n" => (long)(y - x).TotalMinutes,
-                "second" or "ss" or "s" => (long)(y - x).TotalSeconds, _ => throw new ArgumentException("datediff: unsupported part " + part),
-            });
-        });
     }
 }

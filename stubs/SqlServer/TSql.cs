@@ -138,8 +138,8 @@ static class TSql
 
     // ---------- statements ----------
     static readonly HashSet<string> Starters = new(StringComparer.OrdinalIgnoreCase)
-    { "SELECT", "INSERT", "UPDATE", "DELETE", "MERGE", "CREATE", "ALTER", "DROP", "DECLARE", "SET", "EXEC", "EXECUTE", "IF", "BEGIN",
-      "WITH", "TRUNCATE", "USE", "PRINT", "RETURN", "COMMIT", "ROLLBACK", "SAVE", "WHILE", "THROW", "RAISERROR" };
+    { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "DECLARE", "SET", "EXEC", "EXECUTE", "IF", "BEGIN",
+      "WITH", "TRUNCATE", "COMMIT", "ROLLBACK", "SAVE" };
 
     public static List<Node> Parse(List<Tok> t, string src)
     {
@@ -206,8 +206,7 @@ static class TSql
             case "SELECT": return (head == "INSERT" && !seenBody) || (head == "WITH" && !seenBody);
             case "SET":
                 if (head == "UPDATE" && !seenSet) { seenSet = true; return true; }
-                return head == "MERGE";
-            case "INSERT": case "UPDATE": case "DELETE": return head == "MERGE";
+                return false;
             case "DROP": return head == "ALTER";
         }
         return false;
@@ -271,33 +270,7 @@ static class TSql
             t.Add(new Tok(K.Word, "RETURNING")); t.AddRange(items);
         }
         Top(t);
-        AliasEquals(t);
         return Emit(Expr(t, strVar));
-    }
-
-    // SELECT Name = expr  ->  SELECT expr AS Name
-    static void AliasEquals(List<Tok> t)
-    {
-        for (int i = t.Count - 1; i >= 0; i--)
-        {
-            if (!t[i].Is("SELECT")) continue;
-            int d = 0, start = i + 1;
-            if (start < t.Count && t[start].IsAny("DISTINCT", "ALL")) start++;
-            for (int k = start; k <= t.Count; k++)
-            {
-                bool end = k == t.Count || (d == 0 && (t[k].K == K.Comma || t[k].K == K.RP || t[k].IsAny("FROM", "INTO", "WHERE", "GROUP", "ORDER", "UNION", "LIMIT")));
-                if (k < t.Count && t[k].K == K.LP) d++; else if (k < t.Count && t[k].K == K.RP) d--;
-                if (!end) continue;
-                if (k - start >= 3 && t[start].IsName && t[start + 1].IsOp("="))
-                {
-                    var name = t[start];
-                    t.RemoveRange(start, 2); k -= 2;
-                    t.Insert(k, new Tok(K.Word, "AS")); t.Insert(k + 1, name); k += 2;
-                }
-                if (k == t.Count || t[k].K != K.Comma) break;
-                start = k + 1;
-            }
-        }
     }
 
     public static List<Tok> StripInserted(List<Tok> t)
@@ -338,16 +311,14 @@ static class TSql
 
     static readonly Dictionary<string, string> Renames = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["ISNULL"] = "ifnull", ["LEN"] = "tsql_len", ["RIGHT"] = "tsql_right", ["LEFT"] = "tsql_left", ["CHARINDEX"] = "tsql_charindex",
-        ["SCOPE_IDENTITY"] = "last_insert_rowid", ["GETDATE"] = "getdate", ["SYSDATETIME"] = "sysdatetime", ["GETUTCDATE"] = "getutcdate",
-        ["NEWID"] = "newid", ["YEAR"] = "year", ["MONTH"] = "month", ["DAY"] = "day", ["DATEADD"] = "dateadd", ["DATEDIFF"] = "datediff",
+        ["ISNULL"] = "ifnull", ["RIGHT"] = "tsql_right", ["GETDATE"] = "getdate", ["NEWID"] = "newid",
     };
     static readonly HashSet<string> StringFuncs = new(StringComparer.OrdinalIgnoreCase)
-    { "tsql_right", "tsql_left", "substring", "substr", "upper", "lower", "ltrim", "rtrim", "trim", "replace", "concat", "newid" };
+    { "tsql_right", "substring", "substr", "upper", "lower", "ltrim", "rtrim", "trim", "replace", "concat", "newid" };
     static readonly HashSet<string> ExprKeywords = new(StringComparer.OrdinalIgnoreCase)
     { "AS", "FROM", "WHERE", "AND", "OR", "NOT", "THEN", "ELSE", "WHEN", "END", "CASE", "SET", "VALUES", "SELECT", "ON", "IN", "IS", "LIKE", "BETWEEN", "ORDER", "GROUP", "BY", "HAVING", "RETURNING", "LIMIT" };
 
-    // Expression-level rewrites: CAST/CONVERT, functions, @@ variables, string '+'.
+    // Expression-level rewrites: CAST, functions, string '+'.
     public static List<Tok> Expr(List<Tok> t, Func<string, bool> strVar)
     {
         bool StrOperand(Tok x) => x.K == K.Str || (x.K == K.Var && strVar != null && strVar(x.T));
@@ -356,23 +327,14 @@ static class TSql
         {
             var x = t[i];
             bool call = i + 1 < t.Count && t[i + 1].K == K.LP;
-            if (call && x.IsAny("CAST", "CONVERT"))
+            if (call && x.Is("CAST"))
             {
                 int e = Match(t, i + 1);
                 var inner = t.GetRange(i + 2, e - i - 2);
-                List<Tok> expr, type;
-                if (x.Is("CAST"))
-                {
-                    int a = -1, d = 0;
-                    for (int k = 0; k < inner.Count; k++) { if (inner[k].K == K.LP) d++; else if (inner[k].K == K.RP) d--; else if (d == 0 && inner[k].Is("AS")) a = k; }
-                    if (a < 0) throw new SqlErr(102, "Incorrect syntax in CAST.");
-                    expr = inner.GetRange(0, a); type = inner.GetRange(a + 1, inner.Count - a - 1);
-                }
-                else
-                {
-                    var args = SplitCommas(inner); type = args[0]; expr = args[1];
-                    if (args.Count > 2) { var styled = new List<Tok> { new(K.Word, "tsql_style"), new(K.LP, "(") }; styled.AddRange(expr); styled.Add(new(K.Comma, ",")); styled.AddRange(args[2]); styled.Add(new(K.RP, ")")); expr = styled; }
-                }
+                int a = -1, d = 0;
+                for (int k = 0; k < inner.Count; k++) { if (inner[k].K == K.LP) d++; else if (inner[k].K == K.RP) d--; else if (d == 0 && inner[k].Is("AS")) a = k; }
+                if (a < 0) throw new SqlErr(102, "Incorrect syntax in CAST.");
+                List<Tok> expr = inner.GetRange(0, a), type = inner.GetRange(a + 1, inner.Count - a - 1);
                 var ct = Cast(Expr(expr, strVar), Types.Parse(Emit(type)));
                 // (n)(var)char(n) keeps the first n characters
                 if (type.Count == 4 && type[0].IsName && type[0].T.ToLowerInvariant().EndsWith("char") && type[2].K == K.Num)
@@ -380,22 +342,9 @@ static class TSql
                 r.AddRange(ct);
                 i = e; continue;
             }
-            if (call && x.Is("OBJECT_ID") && t[i + 2].K == K.Str)
-            {
-                string name = t[i + 2].T.Split('.')[^1].Trim('[', ']');
-                r.Add(new Tok(K.Raw, $"(SELECT 1 FROM (SELECT name FROM sqlite_master UNION ALL SELECT name FROM sqlite_temp_master UNION ALL SELECT name FROM __procs) WHERE name = '{name.Replace("'", "''")}' COLLATE NOCASE LIMIT 1)"));
-                i = Match(t, i + 1); continue;
-            }
             if (call && x.K == K.Word && Renames.TryGetValue(x.T, out var nn))
             {
                 r.Add(new Tok(K.Word, nn));
-                if (nn is "dateadd" or "datediff" && t[i + 2].K == K.Word) { r.Add(t[i + 1]); r.Add(new Tok(K.Str, t[i + 2].T)); i += 2; }
-                continue;
-            }
-            if (x.K == K.Var && x.T.StartsWith("@@"))
-            {
-                string v = x.T.ToUpperInvariant();
-                r.Add(new Tok(K.Raw, v == "@@ROWCOUNT" ? "changes()" : v == "@@IDENTITY" ? "last_insert_rowid()" : throw new SqlErr(137, $"{x.T} is not supported by the stand-in.")));
                 continue;
             }
             r.Add(x);
@@ -539,7 +488,7 @@ static class TSql
     {
         var r = new List<string>();
         for (int i = 0; i + 1 < t.Count; i++)
-            if (t[i].IsAny("FROM", "JOIN", "INTO", "UPDATE", "TABLE", "MERGE") && t[i + 1].IsName && !t[i + 1].IsAny("SELECT", "INTO")) r.Add(t[i + 1].T);
+            if (t[i].IsAny("FROM", "JOIN", "INTO", "UPDATE", "TABLE") && t[i + 1].IsName && !t[i + 1].IsAny("SELECT", "INTO")) r.Add(t[i + 1].T);
         return r;
     }
 
@@ -554,7 +503,7 @@ static class TSql
         List<Tok> Arg(int n) { int end = Match(e, 1); var a = SplitCommas(e.GetRange(2, end - 2)); return n < a.Count ? a[n] : new List<Tok>(); }
         if (e.Count == 1)
         {
-            if (x.K == K.Var) return x.T.StartsWith("@@") ? new SqlT(TT.Int) : var(x.T);
+            if (x.K == K.Var) return var(x.T);
             if (x.K == K.Str) return new SqlT(TT.NVarChar);
             if (x.K == K.Num) return x.T.Contains('.') ? new SqlT(TT.Decimal, 38, (byte)(x.T.Length - x.T.IndexOf('.') - 1)) : long.Parse(x.T, CultureInfo.InvariantCulture) is >= int.MinValue and <= int.MaxValue ? new SqlT(TT.Int) : new SqlT(TT.BigInt);
             if (x.Is("NULL")) return null;
@@ -567,17 +516,12 @@ static class TSql
                 switch (x.T.ToUpperInvariant())
                 {
                     case "CAST": { var inner = e.GetRange(2, e.Count - 3); int a = inner.FindLastIndex(y => y.Is("AS")); return Types.Parse(Emit(inner.Skip(a + 1))); }
-                    case "CONVERT": return Types.Parse(Emit(Arg(0)));
-                    case "COUNT": case "LEN": case "CHARINDEX": case "DATEDIFF": case "YEAR": case "MONTH": case "DAY": return new SqlT(TT.Int);
-                    case "COUNT_BIG": return new SqlT(TT.BigInt);
+                    case "COUNT": return new SqlT(TT.Int);
                     case "SUM": case "MIN": case "MAX": case "AVG": case "ISNULL": case "COALESCE": case "ABS": case "ROUND": return Hint(Arg(0), col, var);
-                    case "DATEADD": return Hint(Arg(2), col, var) ?? new SqlT(TT.DateTime);
                     case "NEWID": return new SqlT(TT.Guid);
-                    case "GETDATE": case "GETUTCDATE": return new SqlT(TT.DateTime);
-                    case "SYSDATETIME": return new SqlT(TT.DateTime2);
-                    case "SCOPE_IDENTITY": return new SqlT(TT.Decimal, 38, 0);
+                    case "GETDATE": return new SqlT(TT.DateTime);
                 }
-            if (StringFuncs.Contains(x.T) || x.IsAny("RIGHT", "LEFT", "FORMAT")) return new SqlT(TT.NVarChar);
+            if (StringFuncs.Contains(x.T) || x.Is("RIGHT")) return new SqlT(TT.NVarChar);
         }
         if (x.Is("CASE")) { int th = FindTop(e, 1, "THEN"); if (th > 0) { int en = FindTop(e, th + 1, "WHEN", "ELSE", "END"); return Hint(e.GetRange(th + 1, (en < 0 ? e.Count : en) - th - 1), col, var); } }
         if (e.Any(y => y.K == K.Str) && e.Any(y => y.IsOp("+"))) return new SqlT(TT.NVarChar);
