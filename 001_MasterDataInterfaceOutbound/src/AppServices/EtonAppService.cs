@@ -472,8 +472,8 @@ namespace MasterData.Interface.Outbound.AppServices
                     string json = "{\"" + node + "\":" + Newtonsoft.Json.JsonConvert.SerializeObject(lstData) + "}";
                   
                      var xd = Newtonsoft.Json.JsonConvert.DeserializeXmlNode(json, _config["XmlConfig:name"].ToString());
-                    // The name has the form file_name + yyyyMMdd + "_" + hhmmss + "0.xml", for
-                    // example "..._20240105_0315220.xml".
+                    // The name has the form file_name + yyyyMMdd + "_" + hhmmssfff + "0.xml", for
+                    // example "..._20240105_0315224560.xml".
                     xd.Save(path_file_name + "_" + DateTime.Now.ToString("hhmmssfff") + YYMMDDHHMMSS.ToString() + ".xml");
                   
 
