@@ -282,6 +282,12 @@ static class Types
                     var enc = wide ? Encoding.Unicode : (coll[3] & 0x04) != 0 ? Encoding.UTF8 : Encoding.Latin1;
                     return (new SqlT(TT.NVarChar), bytes == null ? null : enc.GetString(bytes));
                 }
+            case 0x63: case 0x23:
+                {
+                    r.ReadInt32(); var coll = r.ReadBytes(5); int len = r.ReadInt32();
+                    var enc = type == 0x63 ? Encoding.Unicode : (coll[3] & 0x04) != 0 ? Encoding.UTF8 : Encoding.Latin1;
+                    return (new SqlT(TT.NVarChar), len == -1 ? null : enc.GetString(r.ReadBytes(len)));
+                }
             case 0xA5: case 0xAD:
                 {
                     ushort max = r.ReadUInt16();

@@ -20,7 +20,8 @@ namespace MasterData.Tests
             Support.Clear("Jobs", "InStore", "LogFileHistory", "LogInterface");
             var dir = Support.TempDir();
             Support.Write(dir + "store_a.xml", Stores(("S001", "Store One"), ("S002", "Store Two")));
-            Support.Write(dir + "store_b.xml", Stores(("S003", "Store Three"), ("S004", "Store Four"), ("S005", "Store Five")));
+            // 40 stores: EF Core's batch of them is longer than 4000 characters, so it comes as an NTEXT parameter.
+            Support.Write(dir + "store_b.xml", Stores(Enumerable.Range(3, 40).Select(i => ("S" + i.ToString("000"), "Store " + i)).ToArray()));
             Support.AddJob("IFI_Store", "INB", dir, "IFI_Store");
 
             var output = Support.RunInbound(dir, "IFI_Store");
@@ -28,8 +29,8 @@ namespace MasterData.Tests
             using var db = Support.Db("Staging");
             var rows = db.Query<(string Plant, string NAME, string IdocFile, string Job_Id, string UpdateFlg)>(
                 "SELECT Plant, NAME, IdocFile, Job_Id, UpdateFlg FROM InStore ORDER BY Plant").ToList();
-            Assert.Equal(new[] { "S001", "S002", "S003", "S004", "S005" }, rows.Select(r => r.Plant));
-            Assert.Equal("Store Three", rows[2].NAME);
+            Assert.Equal(Enumerable.Range(1, 42).Select(i => "S" + i.ToString("000")), rows.Select(r => r.Plant));
+            Assert.Equal("Store 3", rows[2].NAME);
             Assert.Equal("store_b.xml", rows[2].IdocFile);
             var jobId = Assert.Single(rows.Select(r => r.Job_Id).Distinct());
             Assert.Equal(10, jobId.Length);
@@ -39,8 +40,8 @@ namespace MasterData.Tests
             Assert.False(File.Exists(dir + "store_a.xml") || File.Exists(dir + "store_b.xml"));
             var log = db.QuerySingle<(string Job_Name, string Message, int Status)>(
                 "SELECT Job_Name, Message, Status FROM LogInterface WHERE Message LIKE 'Job %'");
-            Assert.Equal(("IFI_Store", "Job " + jobId + ": 5 rows", 0), log);
-            Assert.Contains("Processed: IFI_Store|Job " + jobId + ": 5 rows====> OK", output);
+            Assert.Equal(("IFI_Store", "Job " + jobId + ": 42 rows", 0), log);
+            Assert.Contains("Processed: IFI_Store|Job " + jobId + ": 42 rows====> OK", output);
         }
     }
 }
