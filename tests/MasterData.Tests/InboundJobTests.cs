@@ -12,7 +12,7 @@ namespace MasterData.Tests
         {
             return InboundImportTests.Message("MT_ZENRIDEX_Stock_Change_In", "", string.Concat(skus.Select(s =>
                 "<StockChange><Mandt>800</Mandt><WarehouseCode>W1</WarehouseCode><MerchantCode>20</MerchantCode><MerchantSku>" + s
-                + "</MerchantSku><Quantity> 12.5 </Quantity><UOM>EA</UOM></StockChange>")));
+                + "</MerchantSku><Quantity> 12.125 </Quantity><UOM>EA</UOM></StockChange>")));
         }
 
         [Fact]
@@ -30,7 +30,7 @@ namespace MasterData.Tests
             var rows = db.Query<(string MerchantSku, string Mandt, decimal Quantity, decimal Intransit, string PostingDate)>(
                 "SELECT MerchantSku, Mandt, Quantity, Intransit, PostingDate FROM InStockChange ORDER BY MerchantSku").ToList();
             Assert.Equal(new[] { ("A", "00000001"), ("B", "00000002"), ("C", "00000003"), ("D", "800") }, rows.Select(r => (r.MerchantSku, r.Mandt)));
-            Assert.All(rows, r => Assert.Equal((12.5m, 0m, ""), (r.Quantity, r.Intransit, r.PostingDate)));
+            Assert.All(rows, r => Assert.Equal((12.125m, 0m, ""), (r.Quantity, r.Intransit, r.PostingDate)));
             Assert.Contains("Processed: IFI_StockChange|", output);
         }
 
@@ -79,11 +79,11 @@ namespace MasterData.Tests
         }
 
         [Theory]
-        [InlineData("DCMStar_SUMD11", "Sumd11", "[{\"StoreCode\":\"001001\",\"EntryDate\":\"2026-12-01\",\"TranNo\":\"7\",\"POSNo\":\"2\",\"ItemCode\":\"I1\",\"Qty\":2.5},"
-            + "{\"StoreCode\":\"001001\",\"EntryDate\":\"2026-12-01\",\"TranNo\":\"8\",\"POSNo\":\"2\",\"ItemCode\":\"I2\",\"Qty\":1}]")]
-        [InlineData("DCMStar_SUMD12", "Sumd12", "[{\"StoreCode\":\"001001\",\"TranNo\":\"7\",\"POSNumber\":\"2\",\"Amount\":2.5},"
-            + "{\"StoreCode\":\"001001\",\"TranNo\":\"8\",\"POSNumber\":\"2\",\"Amount\":1,\"RefNo\":null}]")]
-        public void DCMStar_import_stages_the_json_arrays_of_txt_files_and_archives_them(string job, string table, string json)
+        [InlineData("DCMStar_SUMD11", "Sumd11", "[{\"StoreCode\":\"001001\",\"EntryDate\":\"2026-12-01\",\"TranNo\":\"7\",\"POSNo\":\"2\",\"ItemCode\":\"I1\",\"Qty\":0.375},"
+            + "{\"StoreCode\":\"001001\",\"EntryDate\":\"2026-12-01\",\"TranNo\":\"8\",\"POSNo\":\"2\",\"ItemCode\":\"I2\",\"Qty\":1}]", "Qty")]
+        [InlineData("DCMStar_SUMD12", "Sumd12", "[{\"StoreCode\":\"001001\",\"TranNo\":\"7\",\"POSNumber\":\"2\",\"Amount\":0.375},"
+            + "{\"StoreCode\":\"001001\",\"TranNo\":\"8\",\"POSNumber\":\"2\",\"Amount\":1,\"RefNo\":null}]", "Amount")]
+        public void DCMStar_import_stages_the_json_arrays_of_txt_files_and_archives_them(string job, string table, string json, string quantity)
         {
             Support.Clear("Jobs", table);
             var dir = Support.TempDir();
@@ -93,8 +93,9 @@ namespace MasterData.Tests
             var output = Support.RunInbound(dir, job);
 
             using var db = Support.Db("Staging");
-            var rows = db.Query<(string StoreCode, string TranNo, string UpdateFlg)>("SELECT StoreCode, TranNo, UpdateFlg FROM " + table + " ORDER BY TranNo").ToList();
-            Assert.Equal(new[] { ("001001", "7", "N"), ("001001", "8", "N") }, rows);
+            var rows = db.Query<(string StoreCode, string TranNo, string UpdateFlg, decimal Quantity)>(
+                "SELECT StoreCode, TranNo, UpdateFlg, " + quantity + " FROM " + table + " ORDER BY TranNo").ToList();
+            Assert.Equal(new[] { ("001001", "7", "N", 0.375m), ("001001", "8", "N", 1m) }, rows);
             Assert.True(File.Exists(dir + "archive/pos_1.txt") && !File.Exists(dir + "pos_1.txt"));
             Assert.Contains("Processed pos_1.txt", output);
         }

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 
 namespace MasterData.Data.Entities.Inventory
@@ -27,6 +28,7 @@ namespace MasterData.Data.Entities.Inventory
         public string ItemCode { get; set; }
         public string UOM { get; set; }
         public string LotNo { get; set; }
+        [Precision(18, 3)]
         public decimal Qtty { get; set; }
         public DateTime ChgeDate { get; set; }
     }

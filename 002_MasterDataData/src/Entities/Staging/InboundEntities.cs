@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 
 namespace MasterData.Data.Entities.Staging
@@ -68,10 +69,12 @@ namespace MasterData.Data.Entities.Staging
         public string WarehouseCode { get; set; }
         public string MerchantCode { get; set; }
         public string MerchantSku { get; set; }
+        [Precision(18, 3)]
         public decimal Quantity { get; set; }
         public string UOM { get; set; }
         public string MovementType { get; set; }
         public string PostingDate { get; set; }
+        [Precision(18, 3)]
         public decimal Intransit { get; set; }
     }
 

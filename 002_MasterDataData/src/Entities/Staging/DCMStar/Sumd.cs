@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 
 namespace MasterData.Data.Entities.Staging.DCMStar
@@ -20,24 +21,32 @@ namespace MasterData.Data.Entities.Staging.DCMStar
         public string Returned { get; set; }
         public string TranID { get; set; }
         public string OpeName { get; set; }
+        [Precision(18, 3)]
         public decimal UnitPrice { get; set; }
+        [Precision(18, 3)]
         public decimal Qty { get; set; }
+        [Precision(18, 3)]
         public decimal Amount { get; set; }
         public string WeighedItemCode { get; set; }
         public string SalesUnit { get; set; }
+        [Precision(18, 3)]
         public decimal ScaleQty { get; set; }
         public string ScaleName { get; set; }
         public string PLUCode { get; set; }
         public string PLUCodePadding { get; set; }
         public string ItemCode { get; set; }
+        [Precision(18, 3)]
         public decimal OldUnitPrice { get; set; }
         public string DeptCode { get; set; }
         public string LdCode { get; set; }
         public string MdCode { get; set; }
         public string SdCode { get; set; }
+        [Precision(18, 3)]
         public decimal Commission { get; set; }
+        [Precision(18, 3)]
         public decimal DscAmount { get; set; }
         public string TaxDivision { get; set; }
+        [Precision(18, 3)]
         public decimal Tax { get; set; }
         public string TaxRefType { get; set; }
         public string TaxCode1 { get; set; }
@@ -58,6 +67,7 @@ namespace MasterData.Data.Entities.Staging.DCMStar
         public string BusinessDay { get; set; }
         public string TranTime { get; set; }
         public string ZenriDex_Number { get; set; }
+        [Precision(18, 3)]
         public decimal Amount { get; set; }
         public string BankName { get; set; }
         public string CardNumber { get; set; }
