@@ -70,8 +70,10 @@ namespace MasterData.Tests
         public void INB_with_an_SFTP_host_imports_the_files_it_downloaded()
         {
             Support.Clear("Jobs", "InBarcode", "LogFileHistory", "LogInterface");
-            sftp.WriteAllText(remote + "/barcode_sftp.xml", InboundImportTests.Message("MT_PnLs_ItemBarcode", "",
-                "<Barcode><ItemNo>I1</ItemNo><BarcodeNo>893001</BarcodeNo><UOMCode>EA</UOMCode></Barcode><Barcode><ItemNo>I2</ItemNo><BarcodeNo>893002</BarcodeNo><UOMCode>EA</UOMCode></Barcode>"));
+            // The upper-case name matches the job's *.xml too, on the server and in LocalPath.
+            foreach (var (name, item) in new[] { ("barcode_sftp.xml", "1"), ("BARCODE_2.XML", "2") })
+                sftp.WriteAllText(remote + "/" + name, InboundImportTests.Message("MT_PnLs_ItemBarcode", "",
+                    "<Barcode><ItemNo>I" + item + "</ItemNo><BarcodeNo>89300" + item + "</BarcodeNo><UOMCode>EA</UOMCode></Barcode>"));
             var dir = Support.TempDir();
             Support.AddJob("IFI_Barcode", "INB", dir, "IFI_Barcode", sftpPath: remote, sftpArchived: remote + "_done");
 
@@ -79,9 +81,9 @@ namespace MasterData.Tests
 
             using var db = Support.Db("Staging");
             Assert.Equal(new[] { "893001", "893002" }, db.Query<string>("SELECT BarcodeNo FROM InBarcode ORDER BY BarcodeNo"));
-            Assert.Equal(new[] { "barcode_sftp.xml" }, Local(dir + "archive"));
+            Assert.Equal(new[] { "BARCODE_2.XML", "barcode_sftp.xml" }, Local(dir + "archive"));
             Assert.Empty(Remote(remote));
-            Assert.Equal(new[] { "barcode_sftp.xml" }, Remote(remote + "_done"));
+            Assert.Equal(new[] { "BARCODE_2.XML", "barcode_sftp.xml" }, Remote(remote + "_done"));
         }
 
         [Fact]

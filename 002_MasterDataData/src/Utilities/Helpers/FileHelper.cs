@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Enumeration;
 using System.Linq;
 
 namespace MasterData.Utilities.Helpers
@@ -17,15 +18,15 @@ namespace MasterData.Utilities.Helpers
         }
 
         /// <summary>
-        /// Names (not paths) of the files in dir that match pattern, such as "*.xml"; empty when
-        /// dir does not exist.
+        /// Names (not paths) of the files in dir that match pattern, such as "*.xml", ignoring case
+        /// as the SFTP side does; empty when dir does not exist.
         /// </summary>
         public static List<string> GetFileFromDir(string dir, string pattern)
         {
             dir = LocalPath(dir);
             if (!Directory.Exists(dir))
                 return new List<string>();
-            return Directory.GetFiles(dir, pattern).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToList();
+            return Directory.GetFiles(dir).Select(Path.GetFileName).Where(f => FileSystemName.MatchesSimpleExpression(pattern, f)).OrderBy(x => x, StringComparer.Ordinal).ToList();
         }
 
         /// <summary>
