@@ -172,14 +172,16 @@ namespace MasterData.Tests
         {
             SalesSetup();
             Execute("Staging", @"INSERT INTO Sumd11 (RowIndex, StoreCode, EntryDate, TranNo, POSNo, ReceiptNo, ItemCode, SalesUnit, UnitPrice, Qty, Amount, UpdateFlg) VALUES
-                (@a, '001001', '2026-12-01', '1', '1', 'R1', 'I1', 'EA', 10, 1, 10, 'N'), (@b, '001001', '2026-12-01', '2', '1', 'R2', 'I1', 'EA', 10, 2, 20, 'Y')",
-                new { a = Guid.NewGuid(), b = Guid.NewGuid() });
+                (@a, '001001', '2026-12-01', '1', '1', 'R1', 'I1', 'EA', 10, 1, 10, 'N'), (@b, '001001', '2026-12-01', '2', '1', 'R2', 'I1', 'EA', 10, 2, 20, 'Y'),
+                (@c, '001001', '2026-12-01', '1', '1', 'R1', 'I2', 'EA', 5, 3, 15, 'N')",
+                new { a = Guid.NewGuid(), b = Guid.NewGuid(), c = Guid.NewGuid() });
             var dir = Support.TempDir();
 
             Support.RunOutbound(dir, "GetSellOutEton", storedProcedure: "SP_GET_SELLOUT_ETON");
 
-            var line = Assert.Single(Assert.Single(JsonFiles(dir + "out")));
-            Assert.Equal(("1", "R1", 1m), ((string)line["TranNo"], (string)line["ReceiptNo"], (decimal)line["POSQuantity"]));
+            var lines = Assert.Single(JsonFiles(dir + "out"));
+            Assert.Equal(new[] { ("1", "R1", "I1", 1m), ("1", "R1", "I2", 3m) },
+                lines.Select(l => ((string)l["TranNo"], (string)l["ReceiptNo"], (string)l["Article"], (decimal)l["POSQuantity"])).OrderBy(l => l.Item3));
             using var db = Support.Db("Staging");
             Assert.Empty(db.Query<string>("SELECT TranNo FROM Sumd11 WHERE UpdateFlg = 'N'"));
         }

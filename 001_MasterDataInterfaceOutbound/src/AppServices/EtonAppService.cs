@@ -200,7 +200,7 @@ namespace MasterData.Interface.Outbound.AppServices
 
             // The procedure name comes from configuration and is concatenated into the command.
             // Only batchJob is passed as a parameter.
-            var lstSellOut = stagingContext.SellOutEton.FromSqlRaw("EXEC " + stored + " {0}", batchJob).ToList();
+            var lstSellOut = stagingContext.SellOutEton.FromSqlRaw("EXEC " + stored + " {0}", batchJob).AsNoTracking().ToList();
 
             LoggingHelper.Warn("==> EXEC " + stored + " ==> " + lstSellOut.Count().ToString() + " result");
             if (lstSellOut.Count > 0)
