@@ -718,12 +718,13 @@ BEGIN
     UPDATE [dbo].[Sumd11] SET [UpdateFlg] = 'Y' WHERE [UpdateFlg] = 'N';
 END
 GO
--- Offers valid today, and the buy lines of one offer.
+-- Offers valid today for store 1998 or 1999 (the stores the offer export sends), and the buy lines of one offer.
 CREATE PROCEDURE [dbo].[SP_GET_OFFER_ETON]
 AS
 BEGIN
     SELECT [OfferNo], [OfferName], [OfferType], [FromDate], [ToDate], [LimitQty] FROM [dbo].[M_Offer]
-    WHERE [FromDate] <= GETDATE() AND [ToDate] >= CAST(GETDATE() AS date);
+    WHERE [FromDate] <= GETDATE() AND [ToDate] >= CAST(GETDATE() AS date)
+        AND [OfferNo] IN (SELECT [OfferNo] FROM [dbo].[M_OfferSite] WHERE [StoreNo] IN ('1998', '1999'));
 END
 GO
 CREATE PROCEDURE [dbo].[SP_GET_OFFERBUY_ETON] @OfferNo nvarchar(100), @OfferType nvarchar(100)

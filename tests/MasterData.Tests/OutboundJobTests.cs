@@ -133,10 +133,11 @@ namespace MasterData.Tests
         [Fact]
         public void RunStoreProcuedure_is_true_for_a_procedure_that_returns_a_row_and_false_for_none()
         {
-            Execute("Staging", "DELETE FROM M_Offer");
+            Support.Clear("M_Offer", "M_OfferSite");
             var dir = Support.TempDir();
             var none = Support.RunOutbound(dir, "RunStoreProcuedure", storedProcedure: "SP_GET_OFFER_ETON");
             Execute("Staging", "INSERT INTO M_Offer (OfferNo, OfferName, OfferType, FromDate, ToDate, LimitQty) VALUES ('O1', 'Offer', 'T', '2020-01-01', '2099-01-01', 1)");
+            Execute("Staging", "INSERT INTO M_OfferSite (OfferNo, StoreNo) VALUES ('O1', '1998')");
             var one = Support.RunOutbound(dir, "RunStoreProcuedure", storedProcedure: "SP_GET_OFFER_ETON");
 
             Assert.Contains("EXEC SP_GET_OFFER_ETON - Result: null", none);
@@ -190,12 +191,14 @@ namespace MasterData.Tests
         public void GetOfferEton_uploads_todays_offers_number_of_processed_plus_one_to_a_file_and_archives_them()
         {
             Support.Clear("M_Offer", "M_OfferBuy", "M_OfferSite");
-            foreach (var (no, from, to) in new[] { ("O1", "2020-01-01", "2099-01-01"), ("O2", "2020-01-01", Today), ("O3", Today, "2099-01-01"), ("O4", "2020-01-01", "2021-01-01") })
+            // O1X is valid today but for store 1001 alone, which the offer export does not send.
+            foreach (var (no, from, to) in new[] { ("O1", "2020-01-01", "2099-01-01"), ("O1X", "2020-01-01", "2099-01-01"), ("O2", "2020-01-01", Today), ("O3", Today, "2099-01-01"), ("O4", "2020-01-01", "2021-01-01") })
             {
                 Execute("Staging", "INSERT INTO M_Offer (OfferNo, OfferName, OfferType, FromDate, ToDate, LimitQty) VALUES (@no, 'Offer ' + @no, 'B', @from, @to, 3)", new { no, from, to });
                 Execute("Staging", @"INSERT INTO M_OfferBuy (OfferNo, OfferType, [LineNo], ItemNo, UnitOfMeasure, Quantity, DiscountType, DiscountValue, StepAmount)
                     VALUES (@no, 'B', 1, 'I1', 'EA', 2, 'P', 10, 0), (@no, 'B', 2, 'I2', 'EA', 1, 'A', 5000, 0)", new { no });
-                Execute("Staging", "INSERT INTO M_OfferSite (OfferNo, StoreNo) VALUES (@no, '1998'), (@no, '1999'), (@no, '2001')", new { no });
+                Execute("Staging", no == "O1X" ? "INSERT INTO M_OfferSite (OfferNo, StoreNo) VALUES (@no, '1001')"
+                    : "INSERT INTO M_OfferSite (OfferNo, StoreNo) VALUES (@no, '1998'), (@no, '1999'), (@no, '2001')", new { no });
             }
             using var sftp = new SftpClient("127.0.0.1", Support.SftpPort, Support.SftpUser, Support.SftpPass);
             sftp.Connect();
