@@ -220,6 +220,7 @@ sealed class TdsConnection
             string bare = proc.Split('.')[^1].Trim('[', ']');
             if (bare.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             {
+                if (ps.Count - 2 > 2100) throw new SqlErr(8003, "The incoming request has too many parameters. The server supports a maximum of 2100 parameters.");
                 for (int i = 2; i < ps.Count; i++) c.Vars[ps[i].Name] = new Var(ps[i].Value, ps[i].Type);
                 ok = Run((string)ps[0].Value, c);
             }

@@ -26,13 +26,18 @@ namespace MasterData.Tests
                 new { store, date, tran, pos, item, qty, amount = qty * 10, voidFlg }, port);
         }
 
-        /// <summary>Empties the sales tables and makes stores 1001 (open) and 1002 (closed), items I1 (open) and I2 (blocked).</summary>
+        /// <summary>
+        /// Empties the sales tables and makes stores 1001 (open) and 1002 (closed), items I1 (open) and I2 (blocked),
+        /// and 2200 more open items F0000 to F2199, more than one request's 2100 parameters hold.
+        /// </summary>
         private static void SalesSetup()
         {
             foreach (var port in Support.DcmStarPorts)
                 Execute("DCMStar", "DELETE FROM SUMD11", port: port);
             Support.Clear("Sumd11", "HouseKeepDate", "M_Items");
             Execute("Staging", "INSERT INTO M_Items (ItemCode, ItemName, Brand, Barcode, Blocked) VALUES ('I1', 'Rice', 'B1', '893001', 0), ('I2', 'Salt', 'B2', '893002', 1)");
+            for (int i = 0; i < 2200; i += 1000)
+                Execute("Staging", "INSERT INTO M_Items (ItemCode, Blocked) VALUES " + string.Join(", ", Enumerable.Range(i, Math.Min(1000, 2200 - i)).Select(n => $"('F{n:0000}', 0)")));
             Execute("Inventory", "DELETE FROM M_Store; DELETE FROM XUAT_KHO; INSERT INTO M_Store (StoreCode, StoreName, PriceList, Blocked) VALUES ('1001', 'Open', 'P1', 0), ('1002', 'Closed', 'P1', 1)");
         }
 
@@ -59,22 +64,26 @@ namespace MasterData.Tests
         }
 
         [Fact]
-        public void GetStockChangeData_writes_xml_files_of_max_rows_plus_one_that_the_inbound_stock_change_job_imports()
+        public void GetStockChangeData_writes_xml_files_of_max_rows_that_the_inbound_stock_change_job_imports()
         {
             Execute("Inventory", "DELETE FROM M_StockChange");
             foreach (var (store, item, type, qty, status) in new[] { ("1001", "I1", "N", 5m, 0), ("1001", "I1", "X", 2m, 0), ("1001", "I2", "N", 1m, 0),
-                ("1002", "I3", "N", 4m, 0), ("1002", "I4", "N", 3m, 0), ("1002", "I5", "N", 9m, 0), ("1002", "I6", "N", 8m, 1) })
+                ("1002", "I3", "N", 4m, 0), ("1002", "I3", "X", 4m, 0), ("1002", "I4", "N", 3m, 0), ("1002", "I5", "N", 9m, 0), ("1002", "I6", "N", 8m, 1) })
                 Execute("Inventory", "INSERT INTO M_StockChange (RowIndex, StoreCode, ItemCode, UOM, CommitQtty, TypeInOut, ChgeDate, Status) VALUES (@id, @store, @item, 'EA', @qty, @type, GETDATE(), @status)",
                     new { id = Guid.NewGuid(), store, item, qty, type, status });
             var dir = Support.TempDir();
+            // A folder that cannot be made (a file named out) is reported, not passed over.
+            var failed = Support.TempDir();
+            File.WriteAllText(failed + "out", "");
+            Assert.Contains("Exception WriteStockChangeXml", Support.RunOutbound(failed, "GetStockChangeData", maxRows: 2));
 
-            Support.RunOutbound(dir, "GetStockChangeData", maxRows: 1);
+            Support.RunOutbound(dir, "GetStockChangeData", maxRows: 2);
 
             Assert.Equal(2, Directory.GetFiles(dir + "crownx").Length);
             var files = Directory.GetFiles(dir + "out", "StockChange_*.xml").OrderBy(x => x).ToArray();
             var rows = files.Select(f => XDocument.Load(f).Root.Elements("StockChange").ToArray()).ToArray();
             Assert.Equal(new[] { 2, 2, 1 }, rows.Select(r => r.Length));
-            Assert.Equal(new[] { "I1:7", "I2:1", "I3:4", "I4:3", "I5:9" },
+            Assert.Equal(new[] { "I1:7", "I2:1", "I3:8", "I4:3", "I5:9" },
                 rows.SelectMany(r => r).Select(e => (string)e.Element("MerchantSku") + ":" + decimal.Parse((string)e.Element("Quantity")).ToString("0.###")));
 
             Support.Clear("Jobs", "InStockChange", "LogFileHistory", "LogInterface");
@@ -155,6 +164,10 @@ namespace MasterData.Tests
             Sale(14331, "001001", "2026-12-01", "5", "1", "I2", 6);
             Sale(14331, "001001", "2026-12-01", "6", "1", "I1", 7, voidFlg: 1);
             var dir = Support.TempDir();
+            Directory.CreateDirectory(dir + "out");
+            // A server that cannot be reached after one that answered: nothing is staged and no file is written.
+            Support.RunOutbound(dir, "GetMCHSales", storedProcedure: "SP_GET_SELLOUT_ETON", dcmStarPorts: new[] { 14331, 14339 }, args: "2026-12-01");
+            Assert.Empty(Directory.GetFiles(dir + "out", "*.json"));
 
             Support.RunOutbound(dir, "GetMCHSales", storedProcedure: "SP_GET_SELLOUT_ETON", dcmStarPorts: new[] { 14331 }, args: "2026-12-01");
 
@@ -188,7 +201,7 @@ namespace MasterData.Tests
         }
 
         [Fact]
-        public void GetOfferEton_uploads_todays_offers_number_of_processed_plus_one_to_a_file_and_archives_them()
+        public void GetOfferEton_uploads_todays_offers_number_of_processed_to_a_file_and_archives_them()
         {
             Support.Clear("M_Offer", "M_OfferBuy", "M_OfferSite");
             // O1X is valid today but for store 1001 alone, which the offer export does not send.
@@ -210,7 +223,7 @@ namespace MasterData.Tests
             var dir = Support.TempDir();
             Directory.CreateDirectory(dir + "out");
 
-            Support.RunOutbound(dir, "GetOfferEton", numberOfProcessed: 1);
+            Support.RunOutbound(dir, "GetOfferEton", numberOfProcessed: 2);
 
             var remote = sftp.ListDirectory("upload").Where(f => f.IsRegularFile).OrderBy(f => f.Name).ToList();
             var offers = remote.Select(f => XDocument.Parse(sftp.ReadAllText(f.FullName)).Root.Elements("Offer").ToArray()).ToArray();

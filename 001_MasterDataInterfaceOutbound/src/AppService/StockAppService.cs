@@ -100,8 +100,9 @@ namespace MasterData.Interface.Outbound.AppService
         }
 
         /// <summary>
-        /// Returns 0 when the first query gives no rows or anything throws, otherwise 1. It returns
-        /// 1 even when the aggregate query gives no rows and no XML is written.
+        /// Returns 0 when the first query gives no rows, the XML cannot be written or anything
+        /// throws, otherwise 1. It returns 1 even when the aggregate query gives no rows and no XML
+        /// is written.
         /// </summary>
         public int GetStockChangeData()
         {
@@ -181,7 +182,7 @@ namespace MasterData.Interface.Outbound.AppService
                                         SELECT StoreCode, ItemCode, UOM, IntQtty + OutQtty as Qtty
                                         INTO #TEMP_RESULT
                                         FROM #TON_KHO_TAM 
-                                        GROUP BY StoreCode, ItemCode, UOM, IntQtty + OutQtty
+                                        GROUP BY StoreCode, ItemCode, UOM, IntQtty + OutQtty, RowIndex
 
                                         SELECT StoreCode, ItemCode, UOM, sum(Qtty) Qtty
                                         FROM #TEMP_RESULT
@@ -197,9 +198,9 @@ namespace MasterData.Interface.Outbound.AppService
                     // closes the connection.
                     List<StockOutboundXml> data = cnn.Query<StockOutboundXml>(sql, commandType: CommandType.Text, commandTimeout: 36000).ToList();
 
-                    if (data.Count > 0)
+                    if (data.Count > 0 && WriteStockChangeXml(data) == 0)
                     {
-                        WriteStockChangeXml(data);
+                        return 0;
                     }
 
                     return 1;
@@ -254,12 +255,10 @@ namespace MasterData.Interface.Outbound.AppService
                         dr["UOM"] = x.UOM.Trim();
                         dt.Rows.Add(dr);
 
-                        // cnt is checked before it is incremented, so a file is written when the
-                        // row just added makes maxrows + 1 rows. With max_rows = 2, rows 1 and 2
-                        // raise cnt to 2, and row 3 triggers a file of 3 rows. Each full file
-                        // therefore holds max_rows + 1 rows. With max_rows = 0, every row goes to
-                        // its own file.
-                        if(cnt == maxrows && dt.Rows.Count > 0){
+                        // cnt counts the rows before the one just added, so a file is written when
+                        // that row makes max_rows rows. With max_rows = 2, row 1 raises cnt to 1,
+                        // and row 2 triggers a file of 2 rows.
+                        if(cnt + 1 == maxrows && dt.Rows.Count > 0){
 		                    Console.WriteLine("Created: " + XmlHelper.WriteXmlFromObject(file_name, _config["SftpConfig:path_local_process"], dt, _config["XmlConfig:name"], _config["XmlConfig:namespace"], _config["XmlConfig:table_name"], _config["XmlConfig:prefix"]));
 
 		                    dt.Clear();
@@ -274,7 +273,7 @@ namespace MasterData.Interface.Outbound.AppService
 	                    }
                     }
                     // Rows left after the last full batch go to one final file. With max_rows = 2
-                    // and 7 rows, the files hold 3, 3 and 1 rows.
+                    // and 7 rows, the files hold 2, 2, 2 and 1 rows.
                     if (dt.Rows.Count > 0)
 	                {
 		                Console.WriteLine("Created: " + XmlHelper.WriteXmlFromObject(file_name, _config["SftpConfig:path_local_process"], dt, _config["XmlConfig:name"], _config["XmlConfig:namespace"], _config["XmlConfig:table_name"], _config["XmlConfig:prefix"]));
@@ -285,7 +284,8 @@ namespace MasterData.Interface.Outbound.AppService
 
                 return rs;
             }
-            catch {
+            catch (Exception ex) {
+                LoggingHelper.Warn("Exception WriteStockChangeXml: " + ex.Message.ToString());
                 return 0;
             }
 
@@ -310,9 +310,8 @@ namespace MasterData.Interface.Outbound.AppService
 
                 using (var stagingContext = new StagingDbContext()){
                 
-                    // At most 200 blocked-free item codes are sent. With no ORDER BY, which 200
-                    // are chosen is not fixed.
-                    List<MasterData.Data.Entities.Staging.DCMStar.MItems> Items = stagingContext.MItems.FromSqlRaw("SELECT TOP 200 ItemCode FROM M_Items (Nolock) WHERE Blocked = 0 GROUP BY ItemCode").ToList();
+                    // Every blocked-free item code is sent, each once.
+                    List<MasterData.Data.Entities.Staging.DCMStar.MItems> Items = stagingContext.MItems.FromSqlRaw("SELECT ItemCode FROM M_Items (Nolock) WHERE Blocked = 0 GROUP BY ItemCode").ToList();
   
                     //Group by store code
                     string[] servers = _config["DCMStar:server"].ToString().Split(";");
@@ -333,7 +332,7 @@ namespace MasterData.Interface.Outbound.AppService
                                     if(MasterData.Data.EF.CUD.StagingService.Sumd11Save(stagingContext, sumd11))
                                     {
                                         //Sales Out
-                                        var yyMMddhhmmssfff =  DateTime.Now.ToString("yyMMddhhmmssfff");
+                                        var yyMMddhhmmssfff =  DateTime.Now.ToString("yyMMddHHmmssfff");
                                 
                                         SalesOutLst = stagingContext.SalesEton
                                                 .FromSqlRaw("EXEC " + stored + " {0}", yyMMddhhmmssfff).ToList();

@@ -55,9 +55,12 @@ namespace MasterData.Interface.Outbound.AppServices
                                     ,[Tax],[TaxRefType],[TaxCode1] FROM [dbo].[SUMD11] (NOLOCK) WHERE [EntryDate] = @entryDate AND StoreCode IN @store AND ItemCode IN @Items; ";
 
                     // Dapper expands each list into one parameter per element for the IN clauses.
-                    // The store list comes from GetStoresOnline, so only rows of unblocked stores
-                    // are returned.
-                    var query = await conn.QueryAsync(sql, new { entryDate = entryDate, store = storeItems, Items = Items }, commandTimeout: 3600);
+                    // SQL Server takes at most 2100 parameters, so the items go in batches that
+                    // leave room for the date and the stores. The store list comes from
+                    // GetStoresOnline, so only rows of unblocked stores are returned.
+                    var query = new List<dynamic>();
+                    foreach (var batch in Items.Chunk(2099 - storeItems.Count))
+                        query.AddRange(await conn.QueryAsync(sql, new { entryDate = entryDate, store = storeItems, Items = batch }, commandTimeout: 3600));
                     lstData = query.Select(x => new Sumd11()
                     {
                         StoreCode = x.StoreCode,
@@ -110,7 +113,7 @@ namespace MasterData.Interface.Outbound.AppServices
 
         /// <summary>
         /// Returns store codes of unblocked stores, reshaped to "00" plus the last four characters,
-        /// e.g. "S0123" becomes "000123". Any failure returns null instead of a list.
+        /// e.g. "S0123" becomes "000123". Any failure is logged and returns null instead of a list.
         /// </summary>
         private List<string> GetStoresOnline()
         {
@@ -123,8 +126,9 @@ namespace MasterData.Interface.Outbound.AppServices
                     return query.Select(x => x.StoreCode).ToList();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LoggingHelper.Warn("GetStoresOnline Exception: " + ex.Message.ToString());
                 return null;
             }
         }
@@ -145,7 +149,10 @@ namespace MasterData.Interface.Outbound.AppServices
                                     ,[WeighedItemCode],[SalesUnit],[Scale Qty] AS ScaleQty,[ScaleName],[PLUCode],[PLUCodePadding],[ItemCode],[OldUnitPrice],[DeptCode],[LdCode],[MdCode],[SdCode],[Commission],[DscAmount],[TaxDivision]
                                     ,[Tax],[TaxRefType],[TaxCode1] FROM [dbo].[SUMD11] (NOLOCK) WHERE VoidFlg = 0 AND [EntryDate] = @entryDate AND ItemCode IN @Items ";
 
-                    var query = await conn.QueryAsync(sql, new { entryDate = entryDate, Items = Items }, commandTimeout: 3600);
+                    // SQL Server takes at most 2100 parameters, so the items go in batches of 2000.
+                    var query = new List<dynamic>();
+                    foreach (var batch in Items.Chunk(2000))
+                        query.AddRange(await conn.QueryAsync(sql, new { entryDate = entryDate, Items = batch }, commandTimeout: 3600));
                     // Each row gets a new RowIndex and the local time of the copy, so copying the
                     // same date twice produces distinct rows.
                     lstData = query.Select(x => new Sumd11()

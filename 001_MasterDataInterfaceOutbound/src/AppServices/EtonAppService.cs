@@ -49,9 +49,12 @@ namespace MasterData.Interface.Outbound.AppServices
                     string query = @"SELECT [StoreCode],[EntryDate],[TranNo],[POSNo],[ReceiptNo],[TranDate],[TranTime],[BusinessDay],[StaffNo],[Returned],[TranID],[OpeName],[UnitPrice],[Qty],[Amount]
                                     ,[WeighedItemCode],[SalesUnit],[Scale Qty] AS ScaleQty,[ScaleName],[PLUCode],[PLUCodePadding],[ItemCode],[OldUnitPrice],[DeptCode],[LdCode],[MdCode],[SdCode],[Commission],[DscAmount],[TaxDivision]
                                     ,[Tax],[TaxRefType],[TaxCode1] FROM [dbo].[SUMD11] (NOLOCK) WHERE VoidFlg = 0 AND [EntryDate] >= @entryDate AND ItemCode IN @Items ";
-                    // Dapper expands the Items list into one parameter per code for the IN clause.
+                    // Dapper expands the Items list into one parameter per code for the IN clause;
+                    // SQL Server takes at most 2100 parameters, so the codes go in batches of 2000.
                     // The timeout of 3600 is in seconds, which is one hour.
-                    var result = await conn.QueryAsync<dynamic>(query, new { entryDate = entryDate, Items = Items }, commandTimeout: 3600);
+                    var result = new List<dynamic>();
+                    foreach (var batch in Items.Chunk(2000))
+                        result.AddRange(await conn.QueryAsync<dynamic>(query, new { entryDate = entryDate, Items = batch }, commandTimeout: 3600));
 
                     lstData = result.Select(x => new Sumd11
                     {
@@ -127,7 +130,7 @@ namespace MasterData.Interface.Outbound.AppServices
 
                         // The batch id is a timestamp string that is passed to the stored
                         // procedure and used in file names.
-                        string batchJob = DateTime.Now.ToString("yyMMddhhmmssfff");
+                        string batchJob = DateTime.Now.ToString("yyMMddHHmmssfff");
                         if (servers.Count() > 0)
                         {
                             //Query Sumd11 từng server Top
@@ -136,25 +139,21 @@ namespace MasterData.Interface.Outbound.AppServices
                                 //GetSumd11 theo Item code tránh tải data ở server lớn
                                 List<Sumd11> sumd11 = await GetSumd11ByItems(srv, entryDate, Items.Select(x => x.ItemCode).ToList());
 
-                                // Files are generated after each server's save, inside the same
-                                // open transaction, and every call passes the same batchJob to the
-                                // stored procedure.
-                                if (StagingService.Sumd11Save(dbcontext, sumd11))
-                                {
-                                    CreateFileSellOutEton(dbcontext, batchJob);
-                                }
+                                // The files are generated once, after every server has been saved.
+                                StagingService.Sumd11Save(dbcontext, sumd11);
 
                                 Thread.Sleep(150);
                             }
+                            CreateFileSellOutEton(dbcontext, batchJob);
                         }
                         else
                         {
                             CreateFileSellOutEton(dbcontext,batchJob);
                         }
 
-                        // The commit happens only after every server has been saved, so an
-                        // exception on any server rolls back all staged rows. JSON files already
-                        // written by CreateFileSellOutEton stay on disk.
+                        // The commit happens only after every server has been saved and the files
+                        // written, so an exception on any server rolls back all staged rows before
+                        // any file is written.
                         transaction.Commit();
                     }
                     catch (Exception ex)
@@ -178,7 +177,7 @@ namespace MasterData.Interface.Outbound.AppServices
             {
                 using (var dbcontext = new StagingDbContext())
                 {
-                    CreateFileSellOutEton(dbcontext, DateTime.Now.ToString("yyMMddhhmmssfff"));
+                    CreateFileSellOutEton(dbcontext, DateTime.Now.ToString("yyMMddHHmmssfff"));
                 }
             }
             catch (Exception ex)
@@ -371,9 +370,12 @@ namespace MasterData.Interface.Outbound.AppServices
                             }
 
                             string formatStore = "";
-                            // Several stores are joined with ";", for example "001998;001999". If
-                            // there are no stores, storeEton[0] throws, and the outer catch ends
-                            // the whole offer run.
+                            // Several stores are joined with ";", for example "001998;001999". An
+                            // offer with neither store is not exported.
+                            if (storeEton.Count == 0)
+                            {
+                                continue;
+                            }
                             if (storeEton.Count > 1)
                             {
                                 formatStore = string.Join(";", storeEton);
@@ -413,15 +415,16 @@ namespace MasterData.Interface.Outbound.AppServices
                                 OfferStore = formatStore
                             });
 
-                            // The counter is checked before it is incremented, so each file holds
-                            // number_of_processed + 1 offers. With 100, the flush happens on the
-                            // 101st offer. The file is counted whatever CreateXmlOfferEton
-                            // returns.
-                            if (total_offer == int.Parse(_config["AppSetting:number_of_processed"].ToString()))
+                            // The counter holds the offers before this one, so each file holds
+                            // number_of_processed offers. With 100, the flush happens on the
+                            // 100th offer. Only a file that CreateXmlOfferEton wrote is counted.
+                            if (total_offer + 1 == int.Parse(_config["AppSetting:number_of_processed"].ToString()))
                             {
-                                CreateXmlOfferEton(lstData);
+                                if (CreateXmlOfferEton(lstData))
+                                {
+                                    total_file = total_file + 1;
+                                }
                                 total_offer = 0;
-                                total_file = total_file + 1;
                                 lstData.Clear();
 
                                 Thread.Sleep(500);
@@ -432,9 +435,8 @@ namespace MasterData.Interface.Outbound.AppServices
                             }
                         }
 
-                        // The remaining offers are written after the loop. An empty list also
-                        // returns true, so it is counted as a file.
-                        if (CreateXmlOfferEton(lstData))
+                        // The remaining offers are written after the loop; an empty list is no file.
+                        if (lstData.Count > 0 && CreateXmlOfferEton(lstData))
                         {
                             total_file = total_file + 1;
                         }
@@ -472,9 +474,9 @@ namespace MasterData.Interface.Outbound.AppServices
                     string json = "{\"" + node + "\":" + Newtonsoft.Json.JsonConvert.SerializeObject(lstData) + "}";
                   
                      var xd = Newtonsoft.Json.JsonConvert.DeserializeXmlNode(json, _config["XmlConfig:name"].ToString());
-                    // The name has the form file_name + yyyyMMdd + "_" + hhmmssfff + "0.xml", for
-                    // example "..._20240105_0315224560.xml".
-                    xd.Save(path_file_name + "_" + DateTime.Now.ToString("hhmmssfff") + YYMMDDHHMMSS.ToString() + ".xml");
+                    // The name has the form file_name + yyyyMMdd + "_" + HHmmssfff + "0.xml", for
+                    // example "..._20240105_1515224560.xml".
+                    xd.Save(path_file_name + "_" + DateTime.Now.ToString("HHmmssfff") + YYMMDDHHMMSS.ToString() + ".xml");
                   
 
                     // Any os value other than WIN, compared case-insensitively, uses the Linux
