@@ -80,7 +80,7 @@ namespace MasterData.Interface.Inbound
                             // When SFTP gave no names, or the job has no SftpHost, the job falls
                             // back to archiving matching local files, so DOWNLOAD also works as a
                             // local archive job.
-                            if (nameSFTP.Count > 0)
+                            if (!string.IsNullOrEmpty(job.SftpHost) && nameSFTP.Count > 0)
                             {
                                 LoggingHelper.Warn("Copy file from sftp: " + job.LocalPath);
                                 LoggingHelper.Warn("To: " + job.LocalPathArchived);

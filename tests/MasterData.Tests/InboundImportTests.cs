@@ -24,11 +24,11 @@ namespace MasterData.Tests
             new Import("IFI_PurchasingPrice", "InPurchasingPrice", "MT_GARTEVEL_SellingPrice", "", "SellingPrice",
                 new[] { "WarehouseCode", "MerchantSku", "SellPrice", "Vendor" }, "", new[] { 1, 1 }),
             new Import("IFI_AssortmentOnline", "InAssortmentOnline", "MT_SAP_SiteProduct", "", "Items",
-                new[] { "StoreNumber", "PrroductID", "Applicability", "Desc1" }, "", new[] { 2, 3 }),
+                new[] { "StoreNumber", "PrroductID", "Applicability", "Desc1" }, "", new[] { 1, 3 }),
             new Import("IFI_StockBalance", "InStockChange", "MT_ZENRIDEX_Stock_Change_In", "", "StockChange",
                 new[] { "WarehouseCode", "MerchantSku", "UOM", "MovementType" }, "<Mandt>800</Mandt><Quantity>4.5</Quantity>", new[] { 1, 3 }),
             new Import("IFI_Item", "InItem", "MT_PnLs_Item", "<SAPIDocNo>DOC1</SAPIDocNo>", "LineItem",
-                new[] { "MaterialNo", "ShortDescr", "BaseUOM", "Blocked" }, "", new[] { 1, 1 }),
+                new[] { "MaterialNo", "ShortDescr", "BaseUOM", "Blocked" }, "<BlockBySite><PLANT>P1</PLANT><SPPROCTYPE>X</SPPROCTYPE></BlockBySite>", new[] { 1, 1 }),
             new Import("IFI_UnitOfMeasure", "InItemUOM", "MT_PnLs_ItemUOM", "", "ItemUOM",
                 new[] { "ItemNo", "Code", "NumeratorOfQtyUOM", "Weight" }, "", new[] { 1, 3 }),
             new Import("IFI_Barcode", "InBarcode", "MT_PnLs_ItemBarcode", "", "Barcode",
@@ -90,6 +90,14 @@ namespace MasterData.Tests
             var log = db.QuerySingle<(string, string, int)>("SELECT Job_Name, Message, Status FROM LogInterface WHERE Message LIKE 'Job %'");
             Assert.Equal((c.Job, "Job " + jobId + ": " + expected.Count + " rows", 0), log);
             Assert.Contains("Processed: " + c.Job + "|Job " + jobId, output);
+
+            // Sent again under a logged name, a file's history cannot be saved: nothing commits and it stays.
+            // A file with no record goes to the Errors folder.
+            File.Copy(dir + "archive/" + files[0], dir + files[0]);
+            Support.Write(dir + c.Job + "_none.xml", Message(c.Root, c.Header, ""));
+            Support.RunInbound(dir, c.Job);
+            Assert.Equal(expected.Count, db.QuerySingle<int>("SELECT COUNT(*) FROM [" + c.Table + "]"));
+            Assert.True(File.Exists(dir + files[0]) && File.Exists(dir + "Errors/" + c.Job + "_none.xml"));
         }
     }
 }

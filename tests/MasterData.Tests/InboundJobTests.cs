@@ -42,7 +42,8 @@ namespace MasterData.Tests
             foreach (var id in new[] { "C1", "C2" })
                 Support.Write(dir + "site_" + id + ".xml", InboundImportTests.Message("MT_TMS_CustomerMaster", "",
                     "<CustomerMaster><Id>" + id + "</Id><Name>Shop " + id + "</Name><Type>Z1</Type>"
-                    + "<SalesData><SalesOrg>1000</SalesOrg><Channel>10</Channel></SalesData><SalesData><SalesOrg>2000</SalesOrg><Channel>20</Channel></SalesData></CustomerMaster>"));
+                    + "<SalesData><SalesOrg>1000</SalesOrg><Channel>10</Channel></SalesData>"
+                    + (id == "C1" ? "<SalesData><SalesOrg>2000</SalesOrg><Channel>20</Channel></SalesData>" : "") + "</CustomerMaster>"));
             Support.AddJob("IFI_SiteMaster", "INB", dir, "IFI_SiteMaster");
 
             var output = Support.RunInbound(dir, "IFI_SiteMaster");
@@ -53,6 +54,7 @@ namespace MasterData.Tests
             Assert.Equal(new[] { "C1", "C2" }, rows.Select(r => r.Id));
             Assert.Equal(("Shop C2", "", "Y"), (rows[1].Name, rows[1].PhoneNo, rows[1].UpdateFlg));
             Assert.Equal("[{\"SalesOrg\":\"1000\",\"Channel\":\"10\"},{\"SalesOrg\":\"2000\",\"Channel\":\"20\"}]", rows[0].SalesData);
+            Assert.Equal("[{\"SalesOrg\":\"1000\",\"Channel\":\"10\"}]", rows[1].SalesData);
             Assert.Contains("Processed: IFI_SiteMaster|", output);
         }
 
@@ -83,11 +85,15 @@ namespace MasterData.Tests
             + "{\"StoreCode\":\"001001\",\"EntryDate\":\"2026-12-01\",\"TranNo\":\"8\",\"POSNo\":\"2\",\"ItemCode\":\"I2\",\"Qty\":1}]", "Qty")]
         [InlineData("DCMStar_SUMD12", "Sumd12", "[{\"StoreCode\":\"001001\",\"TranNo\":\"7\",\"POSNumber\":\"2\",\"Amount\":0.375},"
             + "{\"StoreCode\":\"001001\",\"TranNo\":\"8\",\"POSNumber\":\"2\",\"Amount\":1,\"RefNo\":null}]", "Amount")]
-        public void DCMStar_import_stages_the_json_arrays_of_txt_files_and_archives_them(string job, string table, string json, string quantity)
+        public void DCMStar_import_stages_the_json_arrays_of_txt_files_archives_them_and_sends_files_without_records_to_Errors(string job, string table, string json, string quantity)
         {
             Support.Clear("Jobs", table);
             var dir = Support.TempDir();
             Support.Write(dir + "pos_1.txt", json);
+            // Files with an empty list, null or malformed JSON go to the Errors folder, and the run goes on.
+            Support.Write(dir + "bad_1.txt", "[]");
+            Support.Write(dir + "bad_2.txt", "null");
+            Support.Write(dir + "bad_3.txt", "[{");
             Support.AddJob(job, "INB", dir, "none");
 
             var output = Support.RunInbound(dir, job);
@@ -98,6 +104,7 @@ namespace MasterData.Tests
             Assert.Equal(new[] { ("001001", "7", "N", 0.375m), ("001001", "8", "N", 1m) }, rows);
             Assert.True(File.Exists(dir + "archive/pos_1.txt") && !File.Exists(dir + "pos_1.txt"));
             Assert.Contains("Processed pos_1.txt", output);
+            Assert.Equal(new[] { "bad_1.txt", "bad_2.txt", "bad_3.txt" }, Directory.GetFiles(dir + "Errors").Select(Path.GetFileName).OrderBy(x => x));
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace MasterData.Tests
         }
 
         [Fact]
-        public void A_MOVE_after_a_DOWNLOAD_in_the_same_run_moves_the_names_the_download_fetched()
+        public void A_MOVE_after_a_DOWNLOAD_in_the_same_run_moves_the_names_the_download_fetched_and_a_local_DOWNLOAD_its_own_files()
         {
             Support.Clear("Jobs");
             sftp.WriteAllText(remote + "/d.xml", "d");
@@ -59,11 +59,15 @@ namespace MasterData.Tests
             Support.Write(dir + "archive/local.csv", "not downloaded");
             Support.AddJob("FETCH", "DOWNLOAD", dir, isMoveFile: true, sftpPath: remote, sortOrder: 1);
             Support.AddJob("FETCH", "MOVE", dir + "archive/", extension: "*.csv", sortOrder: 2);
+            var other = Support.TempDir();
+            Support.Write(other + "o.xml", "o");
+            Support.AddJob("FETCH", "DOWNLOAD", other, isMoveFile: true, sortOrder: 3);
 
             Support.RunInbound(dir, "FETCH");
 
             Assert.Equal(new[] { "d.xml" }, Local(dir + "archive/archive"));
             Assert.Equal(new[] { "local.csv" }, Local(dir + "archive"));
+            Assert.Equal(new[] { "o.xml" }, Local(other + "archive"));
         }
 
         [Fact]

@@ -19,9 +19,9 @@ namespace MasterData.Tests
         {
             Support.Clear("Jobs", "InStore", "LogFileHistory", "LogInterface");
             var dir = Support.TempDir();
-            Support.Write(dir + "store_a.xml", Stores(("S001", "Store One"), ("S002", "Store Two")));
-            // 40 stores: EF Core's batch of them is longer than 4000 characters, so it comes as an NTEXT parameter.
-            Support.Write(dir + "store_b.xml", Stores(Enumerable.Range(3, 40).Select(i => ("S" + i.ToString("000"), "Store " + i)).ToArray()));
+            Support.Write(dir + "store_a.xml", Stores(("S001", "Store One")));
+            // 41 stores: EF Core's batch of them is longer than 4000 characters, so it comes as an NTEXT parameter.
+            Support.Write(dir + "store_b.xml", Stores(Enumerable.Range(2, 41).Select(i => ("S" + i.ToString("000"), "Store " + i)).ToArray()));
             Support.AddJob("IFI_Store", "INB", dir, "IFI_Store");
 
             var output = Support.RunInbound(dir, "IFI_Store");

@@ -70,21 +70,18 @@ namespace MasterData.Interface.Inbound.AppService
                                 }).ToList();
                                 if (StagingService.LogFileHistorySave(c, lstLogFileHistory))
                                 {
+                                    // Commits only when ItemSave and LogFileHistorySave both succeed;
+                                    // otherwise the transaction is dropped and the files stay.
+                                    sqlTrans.Commit();
+                                    LoggingHelper.Warn($"==> Start processing: {job_id} - {data.Count} rows");
+                                    result=true;
+                                    // The files move only after the commit, so a failed commit leaves them to be read again.
                                     foreach (var log in lstLogFileHistory)
                                     {
-                                        // Files are moved before Commit. If Commit then fails, the
-                                        // rollback leaves them archived with no staged rows.
                                         FileHelper.MoveFileToFolder(@archived, path + @"\" + log.IdocFile);
                                     }
                                 }
                             }
-
-                            // Commit still runs when ItemSave or LogFileHistorySave returns false.
-                            // The start log entry and any saved rows are kept, but the files stay
-                            // in the inbound folder.
-                            sqlTrans.Commit();
-                            LoggingHelper.Warn($"==> Start processing: {job_id} - {data.Count} rows");
-                            result=true;
                         }
                         catch (Exception ex)
                         {
@@ -119,15 +116,19 @@ namespace MasterData.Interface.Inbound.AppService
         }
 
         /// <summary>
-        /// Adds at most one row per file. A file with no LineItem is left where it is and adds
-        /// nothing.
+        /// Adds at most one row per file. A file with no LineItem adds nothing and goes to the
+        /// error folder.
         /// </summary>
         private void ReadXmlData(string fileName, ref List<InItem> lstData)
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 var xmlData = XmlHelper.ReadXml(fileName);
+                // A lone BlockBySite element is marked as an array, so it binds to the list as several do.
+                foreach (System.Xml.XmlElement block in xmlData.GetElementsByTagName("BlockBySite"))
+                    block.SetAttribute("Array", "http://james.newtonking.com/projects/json", "true");
                 string jsonText = JsonConvert.SerializeXmlNode(xmlData);
                 var docType = JsonConvert.DeserializeObject<ItemXml>(jsonText);
                 if(docType.MT_PnLs_Item.LineItem != null)
@@ -158,6 +159,8 @@ namespace MasterData.Interface.Inbound.AppService
                         CreationTime = DateTime.Now
                     });
                 }                
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

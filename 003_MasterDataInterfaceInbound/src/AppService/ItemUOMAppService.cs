@@ -30,11 +30,12 @@ namespace MasterData.Interface.Inbound.AppService
 
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 var xmlData = XmlHelper.ReadXml(fileName);
                 var listnode = xmlData.GetElementsByTagName("ItemUOM");
                 // With zero ItemUOM elements neither branch runs, so the file adds nothing and
-                // stays in the inbound folder.
+                // goes to the error folder at the end.
                 if(listnode.Count==1)
                 {
                     string jsonText = JsonConvert.SerializeXmlNode(xmlData);
@@ -90,8 +91,8 @@ namespace MasterData.Interface.Inbound.AppService
 
                     }
                 }
-
-
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {
@@ -145,21 +146,18 @@ namespace MasterData.Interface.Inbound.AppService
                                 }).ToList();
                                 if (StagingService.LogFileHistorySave(c, lstLogFileHistory))
                                 {
+                                    // Commits only when both saves succeed, so the procedure below runs
+                                    // only for a fully staged job id.
+                                    sqlTrans.Commit();
+                                    LoggingHelper.Warn($"==> Start processing: {job_id} - {data.Count} rows");
+                                    result = true;
+                                    // The files move only after the commit, so a failed commit leaves them to be read again.
                                     foreach (var log in lstLogFileHistory)
                                     {
-                                        // The move happens inside the open transaction. A later
-                                        // Commit failure leaves the file archived while its rows
-                                        // are rolled back.
                                         FileHelper.MoveFileToFolder(@archived, path + @"\" + log.IdocFile);
                                     }
                                 }
                             }
-
-                            // Commits even when a save returned false, so the procedure below
-                            // still runs for this job id.
-                            sqlTrans.Commit();
-                            LoggingHelper.Warn($"==> Start processing: {job_id} - {data.Count} rows");
-                            result = true;
                         }
                         catch (Exception ex)
                         {

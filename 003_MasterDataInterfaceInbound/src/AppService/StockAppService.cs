@@ -27,6 +27,7 @@ namespace MasterData.Interface.Inbound.AppService
         {
             try
             {
+                int before = lstData.Count;
                 var file = new FileInfo(fileName);
 
                 var doc = XmlHelper.ReadXml(fileName);
@@ -36,7 +37,7 @@ namespace MasterData.Interface.Inbound.AppService
                 // More than one StockChange element makes the XML-to-JSON conversion emit an
                 // array, so the list model is used; a single element becomes a plain object and
                 // needs the StockChangeXml1 model in the branch below. A file with no StockChange
-                // element adds nothing and is not moved, so it is read again on later runs.
+                // element adds nothing and goes to the error folder at the end.
                 if (node_list.Count > 1)
                 {
                     var stockChangeXml = JsonConvert.DeserializeObject<StockChangeXml>(JsonConvert.SerializeXmlNode(doc));
@@ -89,8 +90,8 @@ namespace MasterData.Interface.Inbound.AppService
                         });
                     }
                 }
-
-
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {
@@ -160,19 +161,17 @@ namespace MasterData.Interface.Inbound.AppService
 
                                     if (StagingService.LogFileHistorySave(db, _lstfile))
                                     {
+                                        tran.Commit();
+
+                                        rs = true;
+                                        LoggingHelper.Warn("Processed: " + job_id + " == " + lstData.Count + " rows");
+                                        // Files are moved only after their rows are committed. A
+                                        // file whose rows were not saved stays in the drop folder.
                                         foreach (var item in _lstfile)
                                         {
-                                            // Files are moved only after their history rows are
-                                            // saved. A file whose rows were not saved stays in the
-                                            // drop folder.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
                                         }
                                     }
-
-                                    tran.Commit();
-
-                                    rs = true;
-                                    LoggingHelper.Warn("Processed: " + job_id + " == " + lstData.Count + " rows");
                                 }
                                 else
                                 {

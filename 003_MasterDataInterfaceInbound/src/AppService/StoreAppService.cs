@@ -72,20 +72,18 @@ namespace MasterData.Interface.Inbound.AppService
 
                                     if (StagingService.LogFileHistorySave(db, _lstfile))
                                     {
+                                        // Commits and archives the files only when the save and the
+                                        // history write both succeed.
+                                        tran.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count + " rows");
+                                        rs = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var item in _lstfile)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
                                         }
                                     }
                                 }
-
-                                // This commit sits outside the StoreSave check, so the method
-                                // reaches rs = true even when StoreSave reports no save. The files
-                                // are archived only when the save and the history write both
-                                // succeed.
-                                tran.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count + " rows");
-                                rs = true;
                             }
                             catch (Exception ex)
                             {
@@ -129,9 +127,14 @@ namespace MasterData.Interface.Inbound.AppService
         {
             try
             {
+                int before = lstData.Count;
                 var file = new FileInfo(fileName);
 
-                var stockChangeXml = JsonConvert.DeserializeObject<StoreXml>(JsonConvert.SerializeXmlNode(XmlHelper.ReadXml(fileName)));
+                var doc = XmlHelper.ReadXml(fileName);
+                // A lone Items element is marked as an array, so it binds to the list as several do.
+                foreach (System.Xml.XmlElement items in doc.GetElementsByTagName("Items"))
+                    items.SetAttribute("Array", "http://james.newtonking.com/projects/json", "true");
+                var stockChangeXml = JsonConvert.DeserializeObject<StoreXml>(JsonConvert.SerializeXmlNode(doc));
 
                 // Only the count is checked here, so a missing MT_PnL_MasterData or Items throws
                 // and sends the file to the errors folder.
@@ -172,6 +175,8 @@ namespace MasterData.Interface.Inbound.AppService
                         });
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {
@@ -232,16 +237,16 @@ namespace MasterData.Interface.Inbound.AppService
                                     // Otherwise they stay in the drop folder.
                                     if (StagingService.LogFileHistorySave(db, _lstfile))
                                     {
+                                        tran.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count + " rows");
+                                        rs = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var item in _lstfile)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
                                         }
                                     }
                                 }
-
-                                tran.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count + " rows");
-                                rs = true;
                             }
                             catch (Exception ex)
                             {
@@ -286,12 +291,17 @@ namespace MasterData.Interface.Inbound.AppService
         {
             try
             {
+                int before = lstData.Count;
                 var file = new FileInfo(fileName);
 
-                var siteMasterXml = JsonConvert.DeserializeObject<SiteMasterXml>(JsonConvert.SerializeXmlNode(XmlHelper.ReadXml(fileName)));
+                var doc = XmlHelper.ReadXml(fileName);
+                // A lone SalesData element is marked as an array, so it binds to the list as several do.
+                foreach (System.Xml.XmlElement salesData in doc.GetElementsByTagName("SalesData"))
+                    salesData.SetAttribute("Array", "http://james.newtonking.com/projects/json", "true");
+                var siteMasterXml = JsonConvert.DeserializeObject<SiteMasterXml>(JsonConvert.SerializeXmlNode(doc));
 
-                // A file whose CustomerMaster element is absent adds no row and is not moved, so
-                // it stays in the drop folder for later runs.
+                // A file whose CustomerMaster element is absent adds no row and goes to the error
+                // folder at the end.
                 if (siteMasterXml.MT_TMS_CustomerMaster.CustomerMaster != null)
                 {
                     // Optional text fields default to "" so the staging columns get empty strings
@@ -321,6 +331,8 @@ namespace MasterData.Interface.Inbound.AppService
                         CreationTime = DateTime.Now
                     }); ;
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

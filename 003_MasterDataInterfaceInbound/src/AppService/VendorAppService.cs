@@ -76,21 +76,18 @@ namespace MasterData.Interface.Inbound.AppService
                                            Status = 0,
                                            CreationTime = DateTime.Now
                                        }).ToList();
-                                    // Files are moved before the commit, so if the commit then
-                                    // fails they are already in the archive while their rows are
-                                    // rolled back.
                                     if (StagingService.LogFileHistorySave(context, Hist))
                                     {
+                                        // Commit is reached only when VendorSave and the history save
+                                        // both succeeded.
+                                        transaction.Commit();
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var obj in Hist)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + obj.IdocFile);
                                         }
                                     }
-                                    // Commit is reached only when VendorSave succeeded; a failed
-                                    // history save still commits the vendor rows, just without
-                                    // moving the files.
-                                    transaction.Commit();
-                                    result = true;
                                     LoggingHelper.Warn("Processed: " + job_id + " == " + lstData.Count.ToString() + " rows");
                                 }
                                 else
@@ -142,13 +139,14 @@ namespace MasterData.Interface.Inbound.AppService
         {
             try
             {
+                int before = lstData.Count;
                 var fileInfo = new FileInfo(fileName);
                 XmlDocument docXml = XmlHelper.ReadXml(fileName);
                 XmlNodeList items = docXml.GetElementsByTagName("MerchantContacts");
                 // The number of MerchantContacts elements picks the model: exactly one goes to
                 // VendorXml, more than one to VendorXml2, since the JSON from SerializeXmlNode
                 // makes a lone element an object and repeated ones an array. With none, the file
-                // adds no row and stays in the inbound folder.
+                // adds no row and goes to the error folder at the end.
                 if (items.Count == 1)
                 {
                     var obj = JsonConvert.DeserializeObject<VendorXml>(JsonConvert.SerializeXmlNode(docXml));
@@ -219,6 +217,8 @@ namespace MasterData.Interface.Inbound.AppService
                         });
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

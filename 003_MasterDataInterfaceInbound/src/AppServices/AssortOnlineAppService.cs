@@ -63,10 +63,14 @@ namespace MasterData.Interface.Inbound.AppServices
                                             Status = 0,
                                             CreationTime = DateTime.Now
                                         }).ToList();
-                                    // Files are archived before the commit; a later commit failure
-                                    // leaves them archived with their rows rolled back.
                                     if (StagingService.LogFileHistorySave(context, Hist))
                                     {
+                                        // Commits and returns true only when both saves succeed, so the
+                                        // procedure runs only for a fully staged job id.
+                                        transaction.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count.ToString() + " rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var obj in Hist)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + obj.IdocFile);
@@ -74,11 +78,6 @@ namespace MasterData.Interface.Inbound.AppServices
                                     }
 
                                 }
-                                // Commits and returns true even when InAssortmentOnlineSave
-                                // reports failure, so the procedure still runs for this job id.
-                                transaction.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstData.Count.ToString() + " rows");
-                                result = true;
                             }
                             catch (Exception ex)
                             {
@@ -113,16 +112,20 @@ namespace MasterData.Interface.Inbound.AppServices
             return result;
         }
         /// <summary>
-        /// Adds one row per item in the file. An item list that is empty or missing adds nothing; a
-        /// missing one throws and sends the file to the error folder.
+        /// Adds one row per item in the file. A file whose item list is empty or missing adds
+        /// nothing and goes to the error folder.
         /// </summary>
         private void ReadXmlData(string fileName, ref List<InAssortmentOnline> lstData)
         {
             try
             {
+                int before = lstData.Count;
                 var fileInfo = new FileInfo(fileName);
                 XmlDocument docXml = XmlHelper.ReadXml(fileName);
                 XmlNodeList node2 = docXml.GetElementsByTagName("Lineitems");
+                // A lone Items element is marked as an array, so it binds to the list as several do.
+                foreach (XmlElement items in docXml.GetElementsByTagName("Items"))
+                    items.SetAttribute("Array", "http://james.newtonking.com/projects/json", "true");
                 var obj = JsonConvert.DeserializeObject<AssortmentOnlineXml>(JsonConvert.SerializeXmlNode(docXml));
                 // The Items count is read without a null check, so a file with no item list fails
                 // here instead of being skipped.
@@ -151,6 +154,8 @@ namespace MasterData.Interface.Inbound.AppServices
                     }
 
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

@@ -65,9 +65,8 @@ namespace MasterData.Interface.Inbound.AppServices
                             {
                                 StagingService.LogInterfaceSave(stagingDb, procedures, "Start: " + job_id);
                                 lst_idt.ForEach(z => z.Job_Id = job_id);
-                                // If either save returns false the transaction still commits what
-                                // was written, but the files stay in place and are read again on
-                                // the next run.
+                                // If either save returns false nothing is committed and the files
+                                // stay in place to be read again on the next run.
                                 if (StagingService.BarcodeSave(stagingDb, lst_idt))
                                 {
                                     // One history row per distinct file name, so a file with many
@@ -80,18 +79,16 @@ namespace MasterData.Interface.Inbound.AppServices
                                     }).ToList();
                                     if (StagingService.LogFileHistorySave(stagingDb, lstFileName))
                                     {
+                                        transaction.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst_idt.Count + " rows");
+                                        s = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var logfile in lstFileName)
                                         {
-                                            // Files are moved before Commit; if Commit then
-                                            // throws, the rows roll back while the files are
-                                            // already archived.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + logfile.IdocFile);
                                         }
                                     }
                                 }
-                                transaction.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst_idt.Count + " rows");
-                                s = true;
                             }
                             catch (Exception ex)
                             {
@@ -132,12 +129,13 @@ namespace MasterData.Interface.Inbound.AppServices
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fi = new FileInfo(fileName);
                 XmlDocument xmlDoc = XmlHelper.ReadXml(fileName);
                 XmlNodeList barcode = xmlDoc.GetElementsByTagName("Barcode");
                 // A single Barcode element serializes to a JSON object and several to an array, so
-                // each count needs its own model. Zero matches adds nothing and leaves the file in
-                // the input folder.
+                // each count needs its own model. Zero matches adds nothing and sends the file to
+                // the error folder at the end.
                 if (barcode.Count == 1)
                 {
                     var content = JsonConvert.SerializeXmlNode(xmlDoc);
@@ -177,6 +175,8 @@ namespace MasterData.Interface.Inbound.AppServices
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

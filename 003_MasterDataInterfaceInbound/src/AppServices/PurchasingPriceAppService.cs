@@ -63,7 +63,7 @@ namespace MasterData.Interface.Inbound.AppServices
                             {
                                 StagingService.LogInterfaceSave(stagingDb, procedures, "Start: " + job_id);
                                 lst_idt.ForEach(z => z.Job_Id = job_id);
-                                // A false save result still commits, leaving the files unarchived
+                                // A false save result commits nothing, leaving the files unarchived
                                 // for the next run.
                                 if (StagingService.InPurchasingPriceSave(stagingDb, lst_idt))
                                 {
@@ -77,17 +77,16 @@ namespace MasterData.Interface.Inbound.AppServices
                                     }).ToList();
                                     if (StagingService.LogFileHistorySave(stagingDb, lstFileName))
                                     {
+                                        transaction.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst_idt.Count + " rows");
+                                        s = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var logfile in lstFileName)
                                         {
-                                            // Files move before Commit, so a failed commit leaves
-                                            // archived files whose rows were rolled back.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + logfile.IdocFile);
                                         }
                                     }
                                 }
-                                transaction.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst_idt.Count + " rows");
-                                s = true;
                             }
                             catch (Exception ex)
                             {
@@ -120,17 +119,19 @@ namespace MasterData.Interface.Inbound.AppServices
             return s;
         }
         /// <summary>
-        /// Adds at most one row per file. Files failing to read go to the error folder.
+        /// Adds at most one row per file. Files failing to read or giving no row go to the error
+        /// folder.
         /// </summary>
         private void ReadXmlData(string fileName, ref List<InPurchasingPrice> lstData)
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fi = new FileInfo(fileName);
                 XmlDocument xmlDoc = XmlHelper.ReadXml(fileName);
                 XmlNodeList SellingPrice = xmlDoc.GetElementsByTagName("SellingPrice");
                 // Only the single-element shape is mapped. Files with zero or several SellingPrice
-                // elements add no rows and are not moved, so they are read again on each run.
+                // elements add no rows and go to the error folder at the end.
                 if(SellingPrice.Count == 1) 
                 {
                     var content = JsonConvert.SerializeXmlNode(xmlDoc);
@@ -167,6 +168,8 @@ namespace MasterData.Interface.Inbound.AppServices
                         });
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

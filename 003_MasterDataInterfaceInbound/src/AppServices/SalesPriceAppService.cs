@@ -47,7 +47,7 @@ namespace MasterData.Interface.Inbound.AppServices
                         break;
                 }
                 // If no file yields a line item, the whole database step is skipped. Files with no
-                // Lineitems element stay in the input folder and are read again on the next call.
+                // Lineitems element have gone to the errors folder.
                 if (lst.Count > 0)
                 {
                     using (StagingDbContext context = new StagingDbContext())
@@ -89,9 +89,13 @@ namespace MasterData.Interface.Inbound.AppServices
                                     bool res = StagingService.LogFileHistorySave(context, lstLogFular);
                                     if (res)
                                     {
+                                        // Commits the staged rows before the procedure runs, so the
+                                        // procedure reads them under the job id.
+                                        dbTransaction.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst.Count.ToString() + " rows");
+                                        isSuccess = true;
                                         // A file is archived only after both the price rows and
-                                        // the history rows were saved. These moves happen before
-                                        // the commit.
+                                        // the history rows were saved and committed.
                                         foreach (var item in lstLogFular)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
@@ -99,12 +103,6 @@ namespace MasterData.Interface.Inbound.AppServices
                                     }
                                 }
                                 #endregion
-
-                                // Commits the staged rows before the procedure runs, so the
-                                // procedure reads them under the job id.
-                                dbTransaction.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst.Count.ToString() + " rows");
-                                isSuccess = true;
                                 #endregion processing
                             }
                             catch (Exception ex)
@@ -200,22 +198,20 @@ namespace MasterData.Interface.Inbound.AppServices
                                     bool res = StagingService.LogFileHistorySave(context, lstLogFular);
                                     if (res)
                                     {
+                                        // Commits the staged rows before the procedure runs, so the
+                                        // procedure reads them under the job id.
+                                        dbTransaction.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst.Count.ToString() + " rows");
+                                        isSuccess = true;
                                         foreach (var item in lstLogFular)
                                         {
                                             // A file is archived only after both the price rows
-                                            // and the history rows were saved. These moves happen
-                                            // before the commit.
+                                            // and the history rows were saved and committed.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
                                         }
                                     }
                                 }
                                 #endregion
-
-                                // Commits the staged rows before the procedure runs, so the
-                                // procedure reads them under the job id.
-                                dbTransaction.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst.Count.ToString() + " rows");
-                                isSuccess = true;
                                 #endregion processing
                             }
                             catch (Exception ex)
@@ -257,6 +253,7 @@ namespace MasterData.Interface.Inbound.AppServices
         {
             try
             {
+                int before = lstData.Count;
                 // Create Instance to get the file attributes
                 FileInfo file = new FileInfo(fileName);
                 var xml = XmlHelper.ReadXml(fileName);
@@ -264,8 +261,8 @@ namespace MasterData.Interface.Inbound.AppServices
                 // to JSON, Json.NET writes a single repeated element as an object but several as
                 // an array, so each shape needs its own class.
                 var header = xml.GetElementsByTagName("Lineitems");
-                // A file with zero Lineitems falls through both branches. It adds no rows and is
-                // not moved.
+                // A file with zero Lineitems falls through both branches. It adds no rows and goes
+                // to the errors folder at the end.
                 if (header.Count == 1)
                 {
                     //{MT_Price_Pnl_XML: {Lineitems: {SITE: 2000, ARTICLE: 0000000392787, PRICE: 1265000.00, Price_UOM: EA, 
@@ -334,6 +331,8 @@ namespace MasterData.Interface.Inbound.AppServices
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {
@@ -354,12 +353,13 @@ namespace MasterData.Interface.Inbound.AppServices
         {
             try
             {
+                int before = lstData.Count;
                 // Create Instance to get the file attributes
                 FileInfo file = new FileInfo(fileName);
                 var xml = XmlHelper.ReadXml(fileName);
                 // The number of SellingPrice elements chooses the object or the array model, as in
-                // ReadXmlData. A file with zero SellingPrice elements adds nothing and stays in
-                // place.
+                // ReadXmlData. A file with zero SellingPrice elements adds nothing and goes to
+                // the errors folder at the end.
                 var header = xml.GetElementsByTagName("SellingPrice");
                 if (header.Count == 1)
                 {
@@ -425,6 +425,8 @@ namespace MasterData.Interface.Inbound.AppServices
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

@@ -34,11 +34,11 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                 int number = 0;
                 foreach (var file in lstFile)
                 {
-                    // A parse error here is outside the per-file try, so it ends the whole run and
-                    // the file is left in place to fail again next time.
-                    var sumd11Dtos = JsonConvert.DeserializeObject<List<Sumd11Dto>>(File.ReadAllText(local_path + file));
-                    // An empty or null array is skipped and the file is not moved, so it is read
-                    // again next run.
+                    // A malformed file gives no list, and a file with no list or an empty one goes
+                    // to the error folder below, so it is not read again.
+                    List<Sumd11Dto> sumd11Dtos = null;
+                    try { sumd11Dtos = JsonConvert.DeserializeObject<List<Sumd11Dto>>(File.ReadAllText(local_path + file)); }
+                    catch (Exception e) { LoggingHelper.Warn("FileName: " + file + " ==> " + e.Message); }
                     if (sumd11Dtos != null && sumd11Dtos.Count > 0)
                     {
                         using (var db = new StagingDbContext())
@@ -49,14 +49,12 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                                 {
                                     if (StagingService.Sumd11Save(db, AddDataList(sumd11Dtos)))
                                     {
-                                        // The move happens before Commit; if the commit fails the
-                                        // rows roll back but the file is already archived.
+                                        // Commit runs only when the save succeeded, and the file is
+                                        // archived after it; otherwise it stays in the input folder.
+                                        transaction.Commit(); // COMMIT DB
                                         FileHelper.MoveFileToFolder(archived, local_path + file);
                                         LoggingHelper.Warn("Processed " + file);                                       
                                     }
-                                    // Commit runs even when the save returned false, and that file
-                                    // stays in the input folder.
-                                    transaction.Commit(); // COMMIT DB
                                 }
                                 catch (Exception e)
                                 {
@@ -66,7 +64,11 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                             }
                         }
                     }
-                    // Skipped files still count towards the limit.
+                    else
+                    {
+                        FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, local_path + file);
+                    }
+                    // Skipped files still count towards the limit; they have left the folder.
                     number++;
 
                     if (number == number_of_process) //so luong thuc hien

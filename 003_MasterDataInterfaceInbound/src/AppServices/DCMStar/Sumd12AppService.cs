@@ -2,6 +2,7 @@ using MasterData.Data.EF;
 using MasterData.Data.EF.CUD;
 using MasterData.Data.Entities.Dtos.DCMStar;
 using MasterData.Data.Entities.Staging.DCMStar;
+using MasterData.Utilities.Constants;
 using MasterData.Utilities.Helpers;
 using Newtonsoft.Json;
 using System;
@@ -33,10 +34,12 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                     // with one.
                     string fileName = local_path + fileItem;
                     string json = File.ReadAllText(fileName);
-                    // An empty or "null" file body deserializes to null and the Count check
-                    // throws, which the outer catch logs and which stops the remaining files.
-                    List<Sumd12Dto> sumd12s = JsonConvert.DeserializeObject<List<Sumd12Dto>>(json);
-                    if (sumd12s.Count > 0)
+                    // An empty, "null" or malformed file body gives no list; such a file, like one
+                    // with an empty list, goes to the error folder below.
+                    List<Sumd12Dto> sumd12s = null;
+                    try { sumd12s = JsonConvert.DeserializeObject<List<Sumd12Dto>>(json); }
+                    catch (Exception ex) { LoggingHelper.Warn("FileName: " + fileName + " ==> " + ex.Message); }
+                    if (sumd12s != null && sumd12s.Count > 0)
                     {
                         // Each file gets its own context and transaction, so a failure rolls back
                         // only that file's rows and the loop carries on with the next file.
@@ -70,15 +73,14 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                                     });
                                 }
                                 
-                                // The file is archived before the commit; if the commit then
-                                // throws, the rows roll back while the file already sits in the
-                                // archive folder.
+                                // The file is archived only after the commit, so a failed save or
+                                // commit leaves it in place to be read again.
                                 if(StagingService.Sumd12Save(db, headers))
                                 {
+                                    transaction.Commit();
                                     FileHelper.MoveFileToFolder(archived, fileName);
                                     LoggingHelper.Warn("Processed " + fileItem);
                                 }
-                                transaction.Commit();
                             }
                             catch (Exception error2)
                             {
@@ -88,9 +90,12 @@ namespace MasterData.Interface.Inbound.AppServices.DCMStar
                             
                         }
                     }
+                    else
+                    {
+                        FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
+                    }
 
-                    // The counter also rises for files with no records, so those count toward the
-                    // limit.
+                    // The counter also rises for files with no records, which have left the folder.
                     ++i;
                     // A number_of_process of zero or less never matches, so every listed file is
                     // processed.

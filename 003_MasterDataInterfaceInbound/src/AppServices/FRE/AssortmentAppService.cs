@@ -57,7 +57,7 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
 
                 #region Insert and execute SP
                 // If no file gave a row, nothing is opened or logged. Files with no Items element
-                // stay in the input folder and are read again on the next run.
+                // have gone to the error folder.
                 if (lstXml.Count > 0)
                 {
                     using (var context = new StagingDbContext())
@@ -76,9 +76,9 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                 {
                                     x.Job_Id = job_id;
                                 });
-                                // The commit below runs whether or not the save returned true. A
-                                // false result skips the history rows and archiving, but the run
-                                // still reports success.
+                                // The commit runs only when the save and the history rows succeed. A
+                                // false result skips the commit and archiving, and the run reports
+                                // failure.
                                 if (StagingService.F_AssortArticleSave(context, lstXml))
                                 {
                                     // Gives one history row per source file, not per data row. For
@@ -95,6 +95,12 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                         }).ToList();
                                     if (StagingService.LogFileHistorySave(context, lstFile1))
                                     {
+                                        // The commit comes before the procedure so it sees the committed
+                                        // batch, and so the procedure runs outside this transaction.
+                                        trans.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var f in lstFile1)
                                         {
                                             // Archived names come from the trimmed file name on
@@ -103,11 +109,6 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                         }
                                     }
                                 }
-                                // The commit comes before the procedure so it sees the committed
-                                // batch, and so the procedure runs outside this transaction.
-                                trans.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
-                                result = true;
                             }
                             catch (Exception ex)
                             {
@@ -155,6 +156,7 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 XmlDocument xmlDocument = XmlHelper.ReadXml(fileName);
                 var check = xmlDocument.GetElementsByTagName("Items");
@@ -204,6 +206,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {
@@ -257,8 +261,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                 {
                                     x.Job_Id = job_id;
                                 });
-                                // The commit below runs even when this save returns false. Only
-                                // the history rows and archiving depend on it.
+                                // The commit, the history rows and archiving all depend on this
+                                // save.
                                 if (StagingService.F_AssortmentSave(context, lstXml))
                                 {
                                     // One history entry per distinct file name.
@@ -274,17 +278,18 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                         }).ToList();
                                     if (StagingService.LogFileHistorySave(context, lstFile1))
                                     {
+                                        // The stored procedure runs only after this commit, so it reads
+                                        // the committed rows.
+                                        trans.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var f in lstFile1)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + f.IdocFile);
                                         }
                                     }
                                 }
-                                // The stored procedure runs only after this commit, so it reads
-                                // the committed rows.
-                                trans.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
-                                result = true;
                             }
                             catch (Exception ex)
                             {
@@ -326,6 +331,7 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 XmlDocument xmlDocument = XmlHelper.ReadXml(fileName);
                 var check = xmlDocument.GetElementsByTagName("Items");
@@ -380,6 +386,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

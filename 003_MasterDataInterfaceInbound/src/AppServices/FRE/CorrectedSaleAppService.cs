@@ -63,8 +63,7 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                 {
                                     x.Job_Id = job_id;
                                 });
-                                // Commit follows whether or not this save returns true. Only
-                                // history and archiving depend on its result.
+                                // Commit, history and archiving all depend on this save's result.
                                 if (StagingService.F_CorrectedSaleSave(context, lstXml))
                                 {
                                     // One history row per source file, e.g. two files giving 4 and
@@ -81,17 +80,18 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                                         }).ToList();
                                     if (StagingService.LogFileHistorySave(context, lstFile1))
                                     {
+                                        // Committing first lets the procedure, run outside the
+                                        // transaction, see the staged rows.
+                                        trans.Commit();
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var f in lstFile1)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + f.IdocFile);
                                         }
                                     }
                                 }
-                                // Committing first lets the procedure, run outside the
-                                // transaction, see the staged rows.
-                                trans.Commit();
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstXml.Count.ToString() + @" rows");
-                                result = true;
                             }
                             catch (Exception ex)
                             {
@@ -126,13 +126,14 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
         }
 
         /// <summary>
-        /// Appends the rows of one corrected-sale file to lstData. A file that throws is moved to
-        /// the error folder, and a file with no Items is left where it is.
+        /// Appends the rows of one corrected-sale file to lstData. A file that throws or has
+        /// no Items is moved to the error folder.
         /// </summary>
         private void ReadXmlData(string fileName, ref List<CorrectedSale> lstData)
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 XmlDocument xmlDocument = XmlHelper.ReadXml(fileName);
                 var check = xmlDocument.GetElementsByTagName("Items");
@@ -179,6 +180,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

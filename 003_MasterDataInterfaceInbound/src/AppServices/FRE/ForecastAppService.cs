@@ -87,23 +87,19 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
 
                                     if (StagingService.LogFileHistorySave(db, lstFileHis))
                                     {                                        
+                                        // Commit runs only when both saves succeeded; otherwise the
+                                        // files stay in the input folder to be read again next run.
+                                        transaction.Commit(); // COMMIT DB
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstForecast.Count.ToString() + " rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var i in lstFileHis)
                                         {
-                                            // Files are moved before Commit. If the commit then
-                                            // fails, the rows roll back but the files stay in the
-                                            // archive and are not read again.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + i.IdocFile);
                                         }
                                     }
                                     
                                 }
-
-                                // Commit still runs when a save returned false; in that case the
-                                // start log entry is kept and the files stay in the input folder
-                                // to be read again next run.
-                                transaction.Commit(); // COMMIT DB
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstForecast.Count.ToString() + " rows");
-                                result = true;
                             }
                             catch (Exception e)
                             {
@@ -151,10 +147,11 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 var xmlDoc = XmlHelper.ReadXml(fileName);
                 var xnList = xmlDoc.GetElementsByTagName("Items");
-                // Zero Items elements adds nothing and leaves the file where it is.
+                // Zero Items elements adds nothing and sends the file to the error folder.
                 if (xnList.Count == 1)
                 {
                     var jsonResult = JsonConvert.SerializeXmlNode(xmlDoc);
@@ -198,6 +195,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

@@ -84,23 +84,20 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
 
                                     if (StagingService.LogFileHistorySave(db, lstFileHis))
                                     {                                        
+                                        // Reached only when both saves succeed; otherwise nothing is
+                                        // committed and the unarchived files are picked up again next
+                                        // run.
+                                        transaction.Commit(); // COMMIT DB
+                                        LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstRepleinishment.Count.ToString() + " rows");
+                                        result = true;
+                                        // The files move only after the commit, so a failed commit leaves them to be read again.
                                         foreach (var i in lstFileHis)
                                         {
-                                            // Moves happen inside the open transaction but cannot
-                                            // be undone; a failed commit leaves rows rolled back
-                                            // while the files are already archived.
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + i.IdocFile);
                                         }
                                     }
                                     
                                 }
-
-                                // Also reached when a save returns false: the start entry is
-                                // committed, and the unarchived files are picked up again next
-                                // run.
-                                transaction.Commit(); // COMMIT DB
-                                LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lstRepleinishment.Count.ToString() + " rows");
-                                result = true;
                             }
                             catch (Exception e)
                             {
@@ -147,6 +144,7 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
         {
             try
             {
+                int before = lstData.Count;
                 FileInfo fileInfo = new FileInfo(fileName);
                 var xmlDoc = XmlHelper.ReadXml(fileName);
                 var xnList = xmlDoc.GetElementsByTagName("Items");
@@ -223,6 +221,8 @@ namespace MasterData.Interface.Inbound.AppServices.FRE
                         }
                     }
                 }
+                // A file that gives no row goes to the error folder, so it is not read again.
+                if (lstData.Count == before) FileHelper.MoveFileToFolder(CommonConstants.Path_local_errors, fileName);
             }
             catch (Exception ex)
             {

@@ -23,7 +23,8 @@ namespace MasterData.Interface.Inbound.Models.RespXml
     public class LineItem : ItemXmlDto
     {
         /// <summary>
-        /// BlockBySite is a list, so one PLANT/SPPROCTYPE pair or several can bind to it.
+        /// BlockBySite is a list; ReadXmlData marks a lone element as an array, so one
+        /// PLANT/SPPROCTYPE pair or several bind to it.
         /// </summary>
         public IList<BlockBySite> BlockBySite { get; set; }
     }
