@@ -216,8 +216,9 @@ namespace MasterData.Interface.Inbound
 
                             System.Threading.Thread.Sleep(100);
                             // Init has copied StoreProName into CommonConstants.Procedure, so a
-                            // job with no procedure downloads files but never imports them.
-                            if (CommonConstants.Procedure != "")
+                            // job with no procedure (empty or null) downloads files but never
+                            // imports them.
+                            if (!string.IsNullOrEmpty(CommonConstants.Procedure))
                             {
                                 RunInbound(job.JobName.Trim());
                             }

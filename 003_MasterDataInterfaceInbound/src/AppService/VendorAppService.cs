@@ -174,7 +174,7 @@ namespace MasterData.Interface.Inbound.AppService
                             MerchantContacts = JsonConvert.SerializeObject(obj.MT_GARTEVEL_VendorMaster.Vendor.MerchantContacts),
                             DOCNO = obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO ?? "",
                             UpdateFlg = "N",
-                            SAPIDocNo = obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO.Trim(),
+                            SAPIDocNo = (obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO ?? "").Trim(),
                             IdocFile = fileInfo.Name.Trim(),
                             CreationTime = DateTime.Now
 
@@ -211,7 +211,7 @@ namespace MasterData.Interface.Inbound.AppService
                             MerchantContacts = JsonConvert.SerializeObject(obj.MT_GARTEVEL_VendorMaster.Vendor.MerchantContacts),
                             DOCNO = obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO,
                             UpdateFlg = "N",
-                            SAPIDocNo = obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO.Trim(),
+                            SAPIDocNo = (obj.MT_GARTEVEL_VendorMaster.Vendor.DOCNO ?? "").Trim(),
                             IdocFile = fileInfo.Name.Trim(),
                             CreationTime = DateTime.Now
                         });

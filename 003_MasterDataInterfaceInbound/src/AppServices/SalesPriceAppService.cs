@@ -319,7 +319,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                 ZMHDRZ = item.ZMHDRZ,
                                 ZMHDHB = item.ZMHDHB,
                                 ArticleName = item.ArticleName,
-                                Base_UOM = item.Base_UOM,
+                                Base_UOM = item.Base_UOM ?? "WWW",
                                 Denominator = item.Denominator,
                                 Numerator = item.Numerator,
 
@@ -412,7 +412,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                 PriceTo = item.PriceTo,
                                 Delete_Indicator = item.Delete_Indicator ?? "",
                                 OldMerchantSku = item.OldMerchantSku ?? "",
-                                UoM = item.UoM ?? "",
+                                UoM = item.UoM ?? "WWW",
                                 Barcode = item.Barcode ?? "",
                                 ConditionType = item.ConditionType ?? "",
                                 Promo_MD_Ind = item.Promo_MD_Ind ?? "",
