@@ -73,7 +73,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                     // Builds one history row per distinct file name, not per price
                                     // line. For example, 3 files holding 50 lines give 3 history
                                     // rows with Status 0.
-                                    var lstLogFular = lst.Select(x => new
+                                    var lstLogFileHistory = lst.Select(x => new
                                     {
                                         x.IdocFile
                                     }
@@ -86,7 +86,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                         CreationTime = DateTime.Now,
                                     }).ToList();
 
-                                    bool res = StagingService.LogFileHistorySave(context, lstLogFular);
+                                    bool res = StagingService.LogFileHistorySave(context, lstLogFileHistory);
                                     if (res)
                                     {
                                         // Commits the staged rows before the procedure runs, so the
@@ -96,7 +96,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                         isSuccess = true;
                                         // A file is archived only after both the price rows and
                                         // the history rows were saved and committed.
-                                        foreach (var item in lstLogFular)
+                                        foreach (var item in lstLogFileHistory)
                                         {
                                             FileHelper.MoveFileToFolder(archived, path + "\\" + item.IdocFile);
                                         }
@@ -182,7 +182,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                 var isInsert = StagingService.PriceOnlineSave(context, lst);
                                 if (isInsert)
                                 {
-                                    var lstLogFular = lst.Select(x => new
+                                    var lstLogFileHistory = lst.Select(x => new
                                     {
                                         x.IdocFile
                                     }
@@ -195,7 +195,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                         CreationTime = DateTime.Now,
                                     }).ToList();
 
-                                    bool res = StagingService.LogFileHistorySave(context, lstLogFular);
+                                    bool res = StagingService.LogFileHistorySave(context, lstLogFileHistory);
                                     if (res)
                                     {
                                         // Commits the staged rows before the procedure runs, so the
@@ -203,7 +203,7 @@ namespace MasterData.Interface.Inbound.AppServices
                                         dbTransaction.Commit();
                                         LoggingHelper.Warn("==> Start processing: " + job_id + " - " + lst.Count.ToString() + " rows");
                                         isSuccess = true;
-                                        foreach (var item in lstLogFular)
+                                        foreach (var item in lstLogFileHistory)
                                         {
                                             // A file is archived only after both the price rows
                                             // and the history rows were saved and committed.
