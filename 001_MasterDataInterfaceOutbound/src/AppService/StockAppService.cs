@@ -332,10 +332,10 @@ namespace MasterData.Interface.Outbound.AppService
                                     if(MasterData.Data.EF.CUD.StagingService.Sumd11Save(stagingContext, sumd11))
                                     {
                                         //Sales Out
-                                        var yyMMddhhmmssfff =  DateTime.Now.ToString("yyMMddHHmmssfff");
+                                        var batchJob =  DateTime.Now.ToString("yyMMddHHmmssfff");
                                 
                                         SalesOutLst = stagingContext.SalesEton
-                                                .FromSqlRaw("EXEC " + stored + " {0}", yyMMddhhmmssfff).ToList();
+                                                .FromSqlRaw("EXEC " + stored + " {0}", batchJob).ToList();
                                      
                                         LoggingHelper.Warn("==> " + srv + " EXEC " + stored + " ==> " + SalesOutLst.Count().ToString() + " result");
                                        
