@@ -213,10 +213,6 @@ namespace MasterData.Interface.Outbound.AppServices
                 .GroupBy(x => new { StoreCode = x.StoreCode })
                 .Select(x =>
                 {
-                    var data = x.Select(o => new {
-                        StoreCode = o.StoreCode
-                    }).OrderBy(o => o.StoreCode).FirstOrDefault();
-
                     return new
                     {
                         StoreCode = x.Key.StoreCode
@@ -237,10 +233,6 @@ namespace MasterData.Interface.Outbound.AppServices
                          .GroupBy(x => new { PosNo = x.PosNo })
                          .Select(x =>
                          {
-                             var data = x.Select(o => new {
-                                 PosNo = o.PosNo
-                             }).OrderBy(o => o.PosNo).FirstOrDefault();
-
                              return new
                              {
                                  PosNo = x.Key.PosNo
@@ -305,8 +297,8 @@ namespace MasterData.Interface.Outbound.AppServices
                     string query = @"EXEC SP_GET_OFFER_ETON ";
                     var result = await conn.QueryAsync(query, new { }, commandTimeout: 3600);
 
-                    // One header is built per result row, and line 336 later looks these up by
-                    // OfferNo.
+                    // One header is built per result row, and the offer loop below looks these up
+                    // by OfferNo.
                     var offerHeader = result.Select(x => new OfferHeader
                     {
                         OfferNo = x.OfferNo,
@@ -329,11 +321,6 @@ namespace MasterData.Interface.Outbound.AppServices
                     .GroupBy(x => new { OfferNo = x.OfferNo, OfferType = x.OfferType })
                     .Select(x =>
                     {
-                        var data = x.Select(o => new {
-                            OfferNo = o.OfferNo,
-                            OfferType = o.OfferType,
-                        }).OrderBy(o => o.OfferNo).FirstOrDefault();
-
                         return new
                         {
                             OfferNo = x.Key.OfferNo,
@@ -349,8 +336,7 @@ namespace MasterData.Interface.Outbound.AppServices
                         foreach (var row in lstOffer)
                         {
                             var offerNo = row.OfferNo;
-                            var priceB = row.OfferType;
-                            var offerBuy = await conn.QueryAsync(@"EXEC SP_GET_OFFERBUY_ETON @OfferNo, @OfferType", new { OfferNo = offerNo, OfferType = priceB }, commandTimeout: 3600);
+                            var offerBuy = await conn.QueryAsync(@"EXEC SP_GET_OFFERBUY_ETON @OfferNo, @OfferType", new { OfferNo = offerNo, OfferType = row.OfferType }, commandTimeout: 3600);
 
                             // Only store numbers 1998 and 1999 are exported for an offer.
                             query = @" SELECT [OfferNo], [StoreNo] FROM [dbo].[M_OfferSite] (NOLOCK) WHERE [StoreNo] IN ('1998','1999') AND [OfferNo] = @offerNo ";

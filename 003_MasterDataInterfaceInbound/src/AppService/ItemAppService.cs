@@ -65,7 +65,6 @@ namespace MasterData.Interface.Inbound.AppService
                                 // several rows is logged and moved once.
                                 var lstLogFileHistory = data.Select(x => new { x.IdocFile }).GroupBy(x => new { x.IdocFile }).Select(x =>
                                 {
-                                    var objIdocFile = x.OrderBy(o => o.IdocFile).FirstOrDefault();
                                     return new LogFileHistory { IdocFile = x.Key.IdocFile, Status = 0, CreationTime = DateTime.Now };
                                 }).ToList();
                                 if (StagingService.LogFileHistorySave(c, lstLogFileHistory))

@@ -141,7 +141,6 @@ namespace MasterData.Interface.Inbound.AppService
                                 // single move.
                                 var lstLogFileHistory = data.Select(x => new { x.IdocFile }).GroupBy(x => new { x.IdocFile }).Select(x =>
                                 {
-                                    var objIdocFile = x.OrderBy(o => o.IdocFile).FirstOrDefault();
                                     return new LogFileHistory { IdocFile = x.Key.IdocFile, Status = 0, CreationTime = DateTime.Now };
                                 }).ToList();
                                 if (StagingService.LogFileHistorySave(c, lstLogFileHistory))

@@ -144,7 +144,7 @@ namespace MasterData.Interface.Inbound.AppService
                             try
                             {
 
-                                var log = StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
+                                StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
 
                                 lstData.ForEach(z => z.Job_Id = job_id);
                                 if (StagingService.StockChangeSave(db, lstData))
@@ -208,7 +208,6 @@ namespace MasterData.Interface.Inbound.AppService
                                 // of 1 is logged as ERROR and anything else as OK.
                                 if (lst_log.Count > 0)
                                 {
-                                    var _stt = lst_log.FirstOrDefault().Status;
                                     LoggingHelper.Warn("Processed: " + lst_log.SingleOrDefault().Job_Name.ToString() + "|" + lst_log.SingleOrDefault().Message.ToString() + "====> " + (lst_log.SingleOrDefault().Status == 1 ? "ERROR" : "OK"));
                                 }
                             }

@@ -55,7 +55,7 @@ namespace MasterData.Interface.Inbound.AppService
                         {
                             try
                             {
-                                var log = StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
+                                StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
 
                                 lstData.ForEach(z => z.Job_Id = job_id);
 
@@ -102,7 +102,6 @@ namespace MasterData.Interface.Inbound.AppService
                                 // and any other value as OK.
                                 if (lst_log.Count > 0)
                                 {
-                                    var _stt = lst_log.FirstOrDefault().Status;
                                     LoggingHelper.Warn("Processed: " + lst_log.SingleOrDefault().Job_Name.ToString() + "|" + lst_log.SingleOrDefault().Message.ToString() + "====> " + (lst_log.SingleOrDefault().Status == 1 ? "ERROR" : "OK"));
                                 }
                             }
@@ -220,7 +219,7 @@ namespace MasterData.Interface.Inbound.AppService
                             {
                                 // The start entry is written inside the transaction, so a rollback
                                 // removes it along with the staged rows.
-                                var log = StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
+                                StagingService.LogInterfaceSave(db, procedures, "Start: " + job_id);
 
                                 lstData.ForEach(z => z.Job_Id = job_id);
 
@@ -266,7 +265,6 @@ namespace MasterData.Interface.Inbound.AppService
                                 var lst_log = db.LogInterface.FromSqlRaw("EXEC " + procedures + " {0}", job_id).ToList();
                                 if (lst_log.Count > 0)
                                 {
-                                    var _stt = lst_log.FirstOrDefault().Status;
                                     LoggingHelper.Warn("Processed: " + lst_log.SingleOrDefault().Job_Name.ToString() + "|" + lst_log.SingleOrDefault().Message.ToString() + "====> " + (lst_log.SingleOrDefault().Status == 1 ? "ERROR" : "OK"));
                                 }
                             }

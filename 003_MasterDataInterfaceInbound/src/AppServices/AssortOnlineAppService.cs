@@ -122,7 +122,6 @@ namespace MasterData.Interface.Inbound.AppServices
                 int before = lstData.Count;
                 var fileInfo = new FileInfo(fileName);
                 XmlDocument docXml = XmlHelper.ReadXml(fileName);
-                XmlNodeList node2 = docXml.GetElementsByTagName("Lineitems");
                 // A lone Items element is marked as an array, so it binds to the list as several do.
                 foreach (XmlElement items in docXml.GetElementsByTagName("Items"))
                     items.SetAttribute("Array", "http://james.newtonking.com/projects/json", "true");
